@@ -58,8 +58,8 @@ namespace NorvoRo.CustomControls
 			}
 
 			// Every key, including those two, still goes to the on-screen keypad, which types into
-			// the read-only text area.
-			if (Visible)
+			// the read-only text area; while the keypad holds focus its own ProcessCmdKey does that.
+			if (Visible && !alphaNumeric1.ContainsFocus)
 			{
 				alphaNumeric1._NumericKeypad_PreviewKeyDown(alphaNumeric1, new PreviewKeyDownEventArgs(keyData));
 			}

@@ -207,38 +207,38 @@ namespace NorvoRo.CustomControls
                     break;
                 case ContentAlignment.TopCenter:
                     // Example: parent width 800, keypad width 300. X = 400 - 150 = 250.
-                    LocationX = Parent.Size.Width / 2 - this.Size.Width / 2;
+                    LocationX = Parent.ClientSize.Width / 2 - this.Size.Width / 2;
                     LocationY = 0;
                     break;
                 case ContentAlignment.TopRight:
-                    LocationX = Parent.Size.Width - this.Size.Width;
+                    LocationX = Parent.ClientSize.Width - this.Size.Width;
                     LocationY = 0;
                     break;
 
                 case ContentAlignment.MiddleLeft:
                     LocationX = 0;
-                    LocationY = Parent.Size.Height / 2 - this.Size.Height / 2;
+                    LocationY = Parent.ClientSize.Height / 2 - this.Size.Height / 2;
                     break;
                 case ContentAlignment.MiddleCenter:
-                    LocationX = Parent.Size.Width / 2 - this.Size.Width / 2;
-                    LocationY = Parent.Size.Height / 2 - this.Size.Height / 2;
+                    LocationX = Parent.ClientSize.Width / 2 - this.Size.Width / 2;
+                    LocationY = Parent.ClientSize.Height / 2 - this.Size.Height / 2;
                     break;
                 case ContentAlignment.MiddleRight:
-                    LocationX = Parent.Size.Width - this.Size.Width;
-                    LocationY = Parent.Size.Height / 2 - this.Size.Height / 2;
+                    LocationX = Parent.ClientSize.Width - this.Size.Width;
+                    LocationY = Parent.ClientSize.Height / 2 - this.Size.Height / 2;
                     break;
 
                 case ContentAlignment.BottomLeft:
                     LocationX = 0;
-                    LocationY = Parent.Size.Height - this.Size.Height;
+                    LocationY = Parent.ClientSize.Height - this.Size.Height;
                     break;
                 case ContentAlignment.BottomCenter:
-                    LocationX = Parent.Size.Width / 2 - this.Size.Width / 2;
-                    LocationY = Parent.Size.Height - this.Size.Height;
+                    LocationX = Parent.ClientSize.Width / 2 - this.Size.Width / 2;
+                    LocationY = Parent.ClientSize.Height - this.Size.Height;
                     break;
                 case ContentAlignment.BottomRight:
-                    LocationX = Parent.Size.Width - this.Size.Width;
-                    LocationY = Parent.Size.Height - this.Size.Height;
+                    LocationX = Parent.ClientSize.Width - this.Size.Width;
+                    LocationY = Parent.ClientSize.Height - this.Size.Height;
                     break;
             }
 
@@ -556,13 +556,13 @@ namespace NorvoRo.CustomControls
             Control curr, p1 = c;
 
             for (curr = c; curr.Parent != null; curr = curr.Parent) {
-                var l = curr.Location;
-                point.Offset(l);
-
                 if (curr.Equals(StopWhenReached)) {
                     Console.WriteLine("break Control!");
                     break;
                 }
+
+                var l = curr.Location;
+                point.Offset(l);
 
                 p1 = curr;
             }

@@ -35,6 +35,7 @@ namespace NorvoRo.Dialogs
             this.Text = strForTitle;
             this.strMessage = strForMessage;
             this.strResponse = strForDefaultInput;
+            this.isPassword = WillBePassword;
             return ShowDialog(owner);
         }
 
