@@ -566,7 +566,7 @@ namespace NorvoRo.Loadbank
                     for (int p = 0; p < aItems.Length; p++)
                     {
                         LoadbankSensorConfigItem SC = aItems[p];
-                        if (SC.SensorType != SensorTypeEnum.NONE)
+                        if (SC.SensorType != SupportedSensorType.Unused)
                         {
                             sb.AppendFormat("\t Sensor{0}: {1}", p, SC);
                             sb.AppendLine();
@@ -580,7 +580,7 @@ namespace NorvoRo.Loadbank
                     for (int p = 0; p < aItems.Length; p++)
                     {
                         LoadbankSensorConfigItem SC = aItems[p];
-                        if (SC.SensorType != SensorTypeEnum.NONE)
+                        if (SC.SensorType != SupportedSensorType.Unused)
                         {
                             sb.AppendFormat("\t Sensor{0}: {1}", p, SC);
                             sb.AppendLine();
@@ -663,7 +663,7 @@ namespace NorvoRo.Loadbank
                     for (int p=0; p<aSensCItems.Length; p++)
                     {
                         LoadbankSensorConfigItem SC= aSensCItems[p];
-                        if (SC.SensorType != SensorTypeEnum.NONE)
+                        if (SC.SensorType != SupportedSensorType.Unused)
                         {
                             sb.AppendFormat("\t Sensor{0}: {1}", p, SC);
                             sb.AppendLine();

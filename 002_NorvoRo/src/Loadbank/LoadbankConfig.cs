@@ -116,7 +116,7 @@ namespace NorvoRo.Loadbank
         /// <summary>
         /// in V8 - this item is forced to use HARDWARE Config from aHardwareConfig
         /// </summary>
-        public UInt16 OverVoltPercent = global::NorvoRo.Loadbank.Extracted.aHardwareConfig.ui16OverVoltPercent;
+        public UInt16 OverVoltPercent = global::NorvoRo.Loadbank.aHardwareConfig.ui16OverVoltPercent;
         /// <summary>
         /// in V8 - KWLimit Setting (this is not KW_Demand)
         /// </summary>

@@ -333,7 +333,7 @@ namespace NorvoRo.Loadbank
             {
                 // Both conditions are needed: the ECU model number only means the gateway ECU when
                 // the board is GEN6.
-                return isGateway && iModel == (int)SupportedHWConfigs.ECU;
+                return isGateway && iModel == (int)SupportedHWConfigs.Gateway_ECU_LBD100;
             }
         }
 
@@ -357,7 +357,7 @@ namespace NorvoRo.Loadbank
         {
             get
             {
-                return iModel == (Int32)SupportedHWConfigs.OhmMeter;
+                return iModel == (Int32)SupportedHWConfigs.OhmsMeter;
             }
         }
         

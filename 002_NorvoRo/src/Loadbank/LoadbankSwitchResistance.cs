@@ -208,7 +208,7 @@ namespace NorvoRo.Loadbank
 			oRes.AppendFormat("   [C-A] => {0:0.00#} ~= {1:0.00#} => {2}", MeasuredCA.RForPP, this.MeasuredResistanceAvg, PassedCA ? "Pass" : "*** Fail (" + this.MeasuredErrorPercentCA.ToString() + "%)").AppendLine();
 
 			// Watts are printed measured first, then expected.
-			oRes.AppendFormat("   [Watt] => {0} ~= {1} => {2}", UNITS.DoubleToSIUnit( this.ptMeasuredTotal.W, 0, "W", numdecplaces:2, spaceBetween:true), UNITS.DoubleToSIUnit(this.ptExpected.W, 0, "W", numdecplaces: 2, spaceBetween: true), Passed_W ? "Pass" : "*** Fail (" + this.MeasuredErrorPercent_W.ToString() + "%)").AppendLine();
+			oRes.AppendFormat("   [Watt] => {0} ~= {1} => {2}", UNITS.DoubleToSIUnit( this.ptMeasuredTotal.W, 0, "W", DecimalDigits:2, SpaceBetweenValueAndUnit:true), UNITS.DoubleToSIUnit(this.ptExpected.W, 0, "W", DecimalDigits: 2, SpaceBetweenValueAndUnit: true), Passed_W ? "Pass" : "*** Fail (" + this.MeasuredErrorPercent_W.ToString() + "%)").AppendLine();
 			
 			return oRes;
 		}

@@ -10,6 +10,7 @@ namespace NorvoRo.Loadbank
 	[Flags]
 	public enum EmuRestartCause : int
 	{
+		Normal = 0,
 		/// <summary>
 		/// These are independent cause bits, so one restart can report several at once.
 		/// </summary>
@@ -136,6 +137,15 @@ namespace NorvoRo.Loadbank
 		, OhmsMeter = 10000, CalFixture, CalFixtureExpander, BriviTiaModbusEmu
 	}
 
+	/// <summary>
+	/// Value = the config version number, as LoadbankConfig.ThinkVersion counts it.
+	/// </summary>
+	public enum SupportedConfigVersions : UInt32
+	{
+		LBC_V3_2017_12_21 = 3, LBC_V4_2018_09_24 = 4, LBC_V5_2019_02_20 = 5, LBC_V6_2021_04_08 = 6, LBC_V7_2022_01_18 = 7,
+		LBC_V8_2018_11_08 = 8, LBC_V9_2022_02_11_LowFlow = 9, LBC_V10_2022_04_12_OverPower = 10, LBC_V11_2023_07_26_AlarmConfig = 11
+	}
+
 	public enum SupportedSensorType : Byte
 	{
 		/// <summary>
@@ -195,7 +205,7 @@ namespace NorvoRo.Loadbank
 
 	public enum SupportedLoadbankManufacturers : Int32
 	{
-		Unknown = 0, NorvoRo, Velterex, Jalrorel, AlteRen, MelvaVo, BriviTia, Welravel
+		Unknown = 0, NorvoRo, Velterex, Jalrorel, AlteRen, MelvaVo, BriviTia, Welravel, LoadBanksDirect
 	}
 	public enum SOLOInputType : byte
 	{

@@ -26,10 +26,10 @@ namespace NorvoRo.Loadbank
         /// Defaults to two-digit storage, unlike TapDefinitionU16, whose own default is one digit.
         /// </summary>
         public BigTapNameAndStorage(string strLoadbankModelName = "", bool UseTwoDigitStorage = true)
-            : base(1)
+            : base()
         {
             LoadbankModelName = strLoadbankModelName;
-            this.UseTwoDigitStorage = UseTwoDigitStorage;
+            ValueFormat = UseTwoDigitStorage ? ValueStorageFormatEnum.TwoDigitStorage : ValueStorageFormatEnum.OriginalStorage;
         }
     }
 

@@ -300,6 +300,7 @@ namespace NorvoRo.Loadbank
          udpBroadcastListener.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.PacketInformation, true);
          udpBroadcastListener.Client.Bind(epBroadcastListener);
 
+         udpScanner.EnableBroadcast = true;
          udpScanner.Client.Bind(epScanner);
       }
 #endregion

@@ -138,7 +138,7 @@ namespace NorvoRo.Loadbank
         /// </summary>
         public ushort KWLimit           { get; protected set; } = 0;
         public ushort OverVoltagePercent { get; protected set; } = ui16OverVoltPercent;
-        public ushort OverPowerPercent  { get; protected set; } = ui16OverVoltPercent;
+        public ushort OverPowerPercent  { get; protected set; } = ui16OverPowerPercent;
 
         /// <summary>
         /// Most models use a Voltage and Frequency. XS665 goes a step further, by having Operating Voltage and Operating Frequency.
@@ -1196,7 +1196,7 @@ namespace NorvoRo.Loadbank
             aryAllRules.Add(SupportedHWConfigs.OhmsMeter, FeatureEnum.isEmulator);
             aryAllRules.Add(SupportedHWConfigs.CalFixture, FeatureEnum.isEmulator);
             aryAllRules.Add(SupportedHWConfigs.CalFixtureExpander, FeatureEnum.isEmulator);
-            aryAllRules.Add(SupportedHWConfigs.LoadTecModbusEmu, FeatureEnum.isEmulator);
+            aryAllRules.Add(SupportedHWConfigs.BriviTiaModbusEmu, FeatureEnum.isEmulator);
             aryAllRules.Add(SupportedHWConfigs.LPH100, FeatureEnum.LPH100);
             aryAllRules.Add(SupportedHWConfigs.LPH400, FeatureEnum.LPH400);
             aryAllRules.Add(SupportedHWConfigs.XS665, FeatureEnum.XS665);
@@ -1225,7 +1225,7 @@ namespace NorvoRo.Loadbank
             aryAllRules.Add(SupportedHWConfigs.VelterexPatternDoubleTap, FeatureEnum.VelterexPatternGenerics);
             aryAllRules.Add(SupportedHWConfigs.VelterexPatternDeltaWyeTap, FeatureEnum.VelterexPatternGenerics);
             aryAllRules.Add(SupportedHWConfigs.Velterex9700, FeatureEnum.VelterexMV_9700);
-            aryAllRules.Add(SupportedHWConfigs.LoadTec1, FeatureEnum.LoadTec1);
+            aryAllRules.Add(SupportedHWConfigs.BriviTia1, FeatureEnum.LoadTec1);
             aryAllRules.Add(SupportedHWConfigs.Gateway_ECU_LBD100, FeatureEnum.ECU_LBD100);
         }
 
@@ -1530,7 +1530,7 @@ namespace NorvoRo.Loadbank
                             // The flag is true only when the model's alarm configuration comes
                             // from the loadbank config.
                             bool Ignores = (instance.AlarmConfigComesFrom == ValueComesFrom.LoadbankConfig);
-                            retval = new CustomPreBuiltModel { FLAG_PayAttentionToAlarmConfig = Ignores, 
+                            retval = new CustomPreBuiltModel { Model = instance.HWConfig, FLAG_PayAttentionToAlarmConfig = Ignores, 
                                                                 ABS = instance.tnsDefaultType, 
                                                                 FullOnSensorConfig = abaseSensorStruct.GetPreBuiltSensorConfig(instance.HWConfig, strPreBuiltModelName) };
                         }

@@ -569,7 +569,7 @@ namespace NorvoRo.Loadbank.Emulator
             //
             // Calc Blocks
             //
-            int AbsolutelyMaxBlocks = (int)Math.Ceiling((double)ui32Len / (512.0));
+            int AbsolutelyMaxBlocks = (int)(ui32Len / 512) + 1;
 
             int NNNN = -1;
 

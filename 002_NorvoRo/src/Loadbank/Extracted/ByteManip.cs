@@ -223,7 +223,7 @@ namespace NorvoRo.Loadbank.Extracted
         /// <param name="Length">Total ammount of bytes to read in Array.</param>
         /// <param name="strDivider">Divider of each character in HEX String</param>
         /// <returns>HEX String</returns>
-        public static string ByteArrayToHEXString(byte[] data, int startingIDX, int Length, string strDivider)
+        public static string ByteArrayToHEXString(this byte[] data, int startingIDX, int Length, string strDivider)
         {
             string output = "";
 

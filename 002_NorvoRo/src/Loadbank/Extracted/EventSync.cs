@@ -63,7 +63,7 @@ namespace NorvoRo.Loadbank.Extracted
         /// <param name="handler">Event handler that holds sync object thats provided us this event.</param>
         /// <param name="sender">Object that is making this event.</param>
         /// <param name="args">Specific event type argument.</param>
-        public static void SyncEvent(SynchronizationContext context, EventHandler handler, object sender, EventArgs args)
+        public static void SyncEvent(this SynchronizationContext context, EventHandler handler, object sender, EventArgs args)
         {
             if (context == null && handler != null)
             {
@@ -84,7 +84,7 @@ namespace NorvoRo.Loadbank.Extracted
         /// <param name="handler">Event handler that holds sync object thats provided us this event.</param>
         /// <param name="sender">Object that is making this event.</param>
         /// <param name="args">Specific event type argument.</param>
-        public static void SyncEvent<T>(SynchronizationContext context, EventHandler<T> handler, object sender, T args) where T : EventArgs
+        public static void SyncEvent<T>(this SynchronizationContext context, EventHandler<T> handler, object sender, T args) where T : EventArgs
         {
             if (context == null)
             {

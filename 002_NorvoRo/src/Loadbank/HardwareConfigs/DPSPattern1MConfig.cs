@@ -18,7 +18,7 @@ namespace NorvoRo.Loadbank.HardwareConfigs
             MasterContactorControlComesFrom = ValueComesFrom.UIButton;
             LouverControlComesFrom = ValueComesFrom.UIButton;
         }
-        public override TapAndNameStorage tnsDefaultType => TapAndNameStorage.Create_SingleKWTapAndNameStorage(_name, _HWConfig, 13800, 60);
+        public override TapAndNameStorage tnsDefaultType => TapAndNameStorage.Create_SingleKWTapAndNameStorage(_name, _HWConfig, 13800, 60, new double[0]);
         CustomPreBuiltModel MM60hz(string name, double Volts, double[] ary, PowerMeterTypeEnum OM = PowerMeterTypeEnum.Default)
         {
             return new CustomPreBuiltModel(_HWConfig, TapAndNameStorage.Create_SingleKWTapAndNameStorage(name, _HWConfig, Volts, 60, ary), OM);

@@ -19,7 +19,7 @@ namespace NorvoRo.Loadbank.HardwareConfigs
         /// The default storage is built with no switch array. Switch values come from the prebuilt
         /// models or from on-board storage.
         /// </summary>
-        public override TapAndNameStorage tnsDefaultType => TapAndNameStorage.Create_SingleKWTapAndNameStorage(_name, _HWConfig, 13800, 60);
+        public override TapAndNameStorage tnsDefaultType => TapAndNameStorage.Create_SingleKWTapAndNameStorage(_name, _HWConfig, 13800, 60, new double[0]);
         /// <summary>
         /// Builds a model at the given voltage, always at 60 Hz.
         /// </summary>
