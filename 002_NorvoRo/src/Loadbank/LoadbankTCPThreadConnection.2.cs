@@ -1,4 +1,3 @@
-using InterlocksTypeBlender;
 using NorvoRo.Loadbank.Extracted;
 using NorvoRo.Loadbank.HardwareConfigs;
 using System;
@@ -164,7 +163,7 @@ namespace NorvoRo.Loadbank
                 aryB.AddRange(BitConverter.GetBytes(VARs));
                 aryB.AddRange(BitConverter.GetBytes(DelayMS));
 
-                byte[] newM = transport.BuildMessage((uint)lbCMDS.LBCMD_SETLOADPOWER, aryB.ToArray());
+                byte[] newM = transport.BuildMessage((uint)lbCMDS.LBCMD_SETLOAD_POWER, aryB.ToArray());
                 if (T_SetLoadPower.TriggerState == TrigState.Allowed)
                 {
                     // CALL_IS_ASYNC only when the request was actually queued on the trigger.
@@ -189,7 +188,7 @@ namespace NorvoRo.Loadbank
 
             if (isASYNC)
             {
-                // Signalled and cleared when the LBCMD_SETIO reply is handled.
+                // Signalled and cleared when the LBCMD_SET_SOFTIOSTATE reply is handled.
                 cdeSETIO = cde;
                 AsyncIOValue = newIO;
 
@@ -198,7 +197,7 @@ namespace NorvoRo.Loadbank
                 aryB.AddRange(BitConverter.GetBytes(newIO));
                 aryB.AddRange(BitConverter.GetBytes(DelayMS));
 
-                byte[] newM = transport.BuildMessage((uint)lbCMDS.LBCMD_SETIO, aryB.ToArray());
+                byte[] newM = transport.BuildMessage((uint)lbCMDS.LBCMD_SET_SOFTIOSTATE, aryB.ToArray());
                 if (T_SetIO.TriggerState == TrigState.Allowed)
                 {
                     rs = ResultStatus.CALL_IS_ASYNC;
@@ -332,7 +331,7 @@ namespace NorvoRo.Loadbank
             ResultStatus theRS = ResultStatus.CALL_IS_ASYNC;
 
             // Unlike PageUnit, this does not record dtLastPageSent.
-            uint outCMD = (uint)lbCMDS.LBCMD_PAGE_UNIT;
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_PAGEMODE;
             byte[] outPayload = BitConverter.GetBytes(SecondsToPageFor);
             byte[] Bmessage = transport.BuildMessage(outCMD, outPayload);
             EnQueue(Bmessage);
@@ -363,7 +362,7 @@ namespace NorvoRo.Loadbank
 
             //for now we are going to only do this on connect / reconnect from outside
 
-            uint outCMD = (uint)lbCMDS.LBCMD_SET_PERIPH_SENSOR_CONFIG;
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_PERIPHCONFIG;
             // Serialised now; later edits to scNEW are not sent.
             byte[] outPayload = scNEW.ToBytes();
             byte[] Bmessage = transport.BuildMessage(outCMD, outPayload);

@@ -1,4 +1,3 @@
-using InterlocksTypeBlender;
 using NorvoRo.Loadbank.Extracted;
 using NorvoRo.Loadbank.HardwareConfigs;
 using System;
@@ -52,10 +51,10 @@ namespace NorvoRo.Loadbank
         #region
         public bool isBusy_SettingLoad { get { return isBusy_SetIO || isBusy_SetLoadPower; } }
         /// <summary>
-        /// Busy means any state other than Null; note that Allowed also counts as busy here.
+        /// Busy means any state other than Allowed, the idle state.
         /// </summary>
-        public bool isBusy_SetIO { get { return (T_SetIO.TriggerState == TrigState.Null) == false; } }
-        public bool isBusy_SetLoadPower { get { return (T_SetLoadPower.TriggerState == TrigState.Null) == false; } }
+        public bool isBusy_SetIO { get { return (T_SetIO.TriggerState == TrigState.Allowed) == false; } }
+        public bool isBusy_SetLoadPower { get { return (T_SetLoadPower.TriggerState == TrigState.Allowed) == false; } }
         #endregion
 
 

@@ -1,4 +1,3 @@
-using InterlocksTypeBlender;
 using NorvoRo.Loadbank.Extracted;
 using NorvoRo.Loadbank.HardwareConfigs;
 using System;
@@ -336,7 +335,7 @@ namespace NorvoRo.Loadbank
                     // next pass.
                     Trigger_RefreshPeripheralConfig = false;
 
-                    byte[] outMsg2 = transport.BuildMessage((uint)lbCMDS.LBCMD_GET_PERIPH_SENSOR_CONFIG, new byte[0]); ;
+                    byte[] outMsg2 = transport.BuildMessage((uint)lbCMDS.LBCMD_GET_PERIPHCONFIG, new byte[0]); ;
                     // Written without waiting; the reply is handled by SwitchCommand.
                     transport.WriteDiscrete(_sockASYNC, outMsg2, true);
                     waitingMessages++;
@@ -345,7 +344,7 @@ namespace NorvoRo.Loadbank
                 }
 
                 //////////GetPeriphSensorValues()
-                byte[] outMsg3 = transport.BuildMessage((uint)lbCMDS.LBCMD_GET_PERIPH_SENSOR_VALUES, new byte[0]); ;
+                byte[] outMsg3 = transport.BuildMessage((uint)lbCMDS.LBCMD_GET_PERIPHVALS, new byte[0]); ;
                 // Sensor values are requested on every payload poll for such models.
                 transport.WriteDiscrete(_sockASYNC, outMsg3, true);
                 waitingMessages++;
@@ -381,7 +380,7 @@ namespace NorvoRo.Loadbank
                     Trigger_GetTemperatureStatuses = false;
 
                     //we could probably do this as a message in the queue...vs the direct one below with reply callback
-                    byte[] outMsg = transport.BuildMessage((uint)lbCMDS.LBCMD_GET_TEMPERATURE_STATUSES, new byte[0]); ;
+                    byte[] outMsg = transport.BuildMessage((uint)lbCMDS.LBCMD_GET_TEMPSTATUS, new byte[0]); ;
                     transport.WriteDiscrete(_sockASYNC, outMsg, true);
                 }
 
@@ -658,7 +657,7 @@ namespace NorvoRo.Loadbank
                             if (GatewayNamePlatesNotOK)
                             {
                                 ConsoleWriteLine(TheIPAddress, "*** GatewayNamePlates=FALSE => Retry");
-                                uint outCMD = (uint)lbCMDS.LBCMD_GET_NAMEPLATES;
+                                uint outCMD = (uint)lbCMDS.LBCMD_GET_LBINFO;
                                 byte[] outPayload = new byte[0];
                                 byte[] outMsgNP = transport.BuildMessage(outCMD, outPayload);
                                 // Sent at once rather than queued, and repeated on every stale
@@ -705,7 +704,7 @@ namespace NorvoRo.Loadbank
                     foreach (TrigC tc in Trigs)
                     {
                         //for checking timeouts
-                        if (tc.TriggerState != TrigState.Null)
+                        if (tc.TriggerState != TrigState.Allowed)
                         {
                             // Timeouts are checked whether or not connected; the count is cleared
                             // while disconnected.
@@ -905,7 +904,7 @@ namespace NorvoRo.Loadbank
                         // somethingFired is not set on this branch.
                         break;
                     }
-                case lbCMDS.LBCMD_SETIO + 1u:
+                case lbCMDS.LBCMD_SET_SOFTIOSTATE + 1u:
                     {
                         T_SetIO.SetState(TrigState.Allowed);
 
@@ -937,7 +936,7 @@ namespace NorvoRo.Loadbank
                         somethingFired = true;
                         break;
                     }
-                case lbCMDS.LBCMD_SETLOADPOWER + 1u:
+                case lbCMDS.LBCMD_SETLOAD_POWER + 1u:
                     {
                         T_SetLoadPower.SetState(TrigState.Allowed);
                         ResultStatus rsFromNode = ResultStatus.CALL_IS_FAIL;
@@ -964,7 +963,7 @@ namespace NorvoRo.Loadbank
                         somethingFired = true;
                         break;
                     }
-                case lbCMDS.LBCMD_SET_TEMPERATURE_SETUP + 1:
+                case lbCMDS.LBCMD_SET_TEMPSETUP + 1:
                     {
                         ResultStatus rsFromNode = ResultStatus.CALL_IS_NO_BYTES_READ;
                         if (mdata.Length >= 4) { rsFromNode = (ResultStatus)BitConverter.ToInt32(mdata, 0); }
@@ -973,7 +972,7 @@ namespace NorvoRo.Loadbank
                         if (rsFromNode == ResultStatus.CALL_IS_OK) { _IHadATemperatureSetupCompleted = true; }
                         break;
                     }
-                case lbCMDS.LBCMD_GET_TEMPERATURE_STATUSES + 1:
+                case lbCMDS.LBCMD_GET_TEMPSTATUS + 1:
                     {
                         byte[] DataBuffer = mdata;
                         ResultStatus rsFromNode = ResultStatus.CALL_IS_FAIL;
@@ -1010,7 +1009,7 @@ namespace NorvoRo.Loadbank
                         break;
 
                     }
-                case lbCMDS.LBCMD_GET_PERIPH_SENSOR_CONFIG + 1:
+                case lbCMDS.LBCMD_GET_PERIPHCONFIG + 1:
                     {
                         byte[] DataBuffer = mdata;
                         LoadbankSensorConfig lsc = new LoadbankSensorConfig();
@@ -1027,7 +1026,7 @@ namespace NorvoRo.Loadbank
                         }
                         break;
                     }
-                case lbCMDS.LBCMD_SET_PERIPH_SENSOR_CONFIG + 1:
+                case lbCMDS.LBCMD_SET_PERIPHCONFIG + 1:
                     {
                         byte[] DataBuffer = mdata;
 
@@ -1037,7 +1036,7 @@ namespace NorvoRo.Loadbank
                         Trigger_RefreshPeripheralConfig = true;
                         break;
                     }
-                case lbCMDS.LBCMD_GET_PERIPH_SENSOR_VALUES + 1:
+                case lbCMDS.LBCMD_GET_PERIPHVALS + 1:
                     {
                         byte[] DataBuffer = mdata;
 
@@ -1054,7 +1053,7 @@ namespace NorvoRo.Loadbank
 
                         break;
                     }
-                case lbCMDS.LBCMD_PAGE_UNIT + 1:
+                case lbCMDS.LBCMD_SET_PAGEMODE + 1:
                     {
                         byte[] DataBuffer = mdata;
 
@@ -1071,7 +1070,7 @@ namespace NorvoRo.Loadbank
 
                         break;
                     }
-                case lbCMDS.LBCMD_GET_NAMEPLATES + 1:
+                case lbCMDS.LBCMD_GET_LBINFO + 1:
                     {
                         byte[] DataBuffer = mdata;
 
@@ -1222,7 +1221,7 @@ namespace NorvoRo.Loadbank
         {
             LoadbankModelData lmd = new LoadbankModelData();
 
-            Socket _sockSYNC = Communication.CreateSocket();
+            Socket _sockSYNC = Communication.CreateSocket(-1, false);
             SocketErrorCode = Communication.TimeoutConnectWithErrorCode(_sockSYNC, ip, LOADBANK_SOFTWARE_PORT, ConnectTimeoutMS);
             if (_sockSYNC.Connected)
             {
@@ -1241,7 +1240,7 @@ namespace NorvoRo.Loadbank
         {
             ArbitraryStorage theStorage = new ArbitraryStorage();
 
-            Socket _sockSYNC = Communication.CreateSocket();
+            Socket _sockSYNC = Communication.CreateSocket(-1, false);
             SocketErrorCode = Communication.TimeoutConnectWithErrorCode(_sockSYNC, ip, LOADBANK_SOFTWARE_PORT, ConnectTimeoutMS);
             if (_sockSYNC.Connected)
             {
@@ -1262,7 +1261,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus theRS = ResultStatus.CALL_IS_DEFAULT;
 
-            Socket _sockSYNC = Communication.CreateSocket();
+            Socket _sockSYNC = Communication.CreateSocket(-1, false);
 
             SocketErrorCode = Communication.TimeoutConnectWithErrorCode(_sockSYNC, ip, LOADBANK_SOFTWARE_PORT, ConnectTimeoutMS);
             if (_sockSYNC.Connected)
@@ -1375,7 +1374,7 @@ namespace NorvoRo.Loadbank
 
             var hwc = this.LastHardwareConfig;
             bool ShouldUseMasterContactorIO =
-                (hwc != null) && (hwc.MasterContactorControlComesFrom != ValueComesFrom.NotApplicable);
+                (hwc != null) && (hwc.MasterContactorControlComesFrom != ValueComesFrom.NotAvailable);
 
             if (ShouldUseMasterContactorIO)
             {
@@ -1386,7 +1385,7 @@ namespace NorvoRo.Loadbank
                 if (ExtendedOutput != 0)
                 {
                     //rebuild from extended IO...
-                    bRet = LastPayload.ExtendedOutputsBits.IsSet(ExtendedOutput);
+                    bRet = ExtensionMethods.IsSet(LastPayload.ExtendedOutputsBits, ExtendedOutput);
                 }
             }
             return bRet;
@@ -1399,7 +1398,7 @@ namespace NorvoRo.Loadbank
 
             var hwc = this.LastHardwareConfig;
             bool ShouldUseLouverControlIO =
-                (hwc != null) && (hwc.LouverControlComesFrom != ValueComesFrom.NotApplicable);
+                (hwc != null) && (hwc.LouverControlComesFrom != ValueComesFrom.NotAvailable);
             if (ShouldUseLouverControlIO)
             {
                 //what "outputs" is it configured for??
@@ -1411,14 +1410,14 @@ namespace NorvoRo.Loadbank
                 //rebuild from extended IO...
                 if (LouverClosedLimitFwdSwitch > 0)
                 {
-                    if (LastPayload.ExtendedInputsBits.IsSet(LouverClosedLimitFwdSwitch))
+                    if (ExtensionMethods.IsSet(LastPayload.ExtendedInputsBits, LouverClosedLimitFwdSwitch))
                     {
                         lbs |= aHardwareConfig.LouverBitState.CloseOn;
                     }
                 }
                 if (LouverOpenLimitFwdSwitch > 0)
                 {
-                    if (LastPayload.ExtendedInputsBits.IsSet(LouverOpenLimitFwdSwitch))
+                    if (ExtensionMethods.IsSet(LastPayload.ExtendedInputsBits, LouverOpenLimitFwdSwitch))
                     {
                         lbs |= aHardwareConfig.LouverBitState.OpenOn;
                     }
@@ -1433,7 +1432,7 @@ namespace NorvoRo.Loadbank
 
             var hwc = this.LastHardwareConfig;
             bool ShouldUseLouverControlIO =
-                (hwc != null) && (hwc.LouverControlComesFrom != ValueComesFrom.NotApplicable);
+                (hwc != null) && (hwc.LouverControlComesFrom != ValueComesFrom.NotAvailable);
             if (ShouldUseLouverControlIO)
             {
                 //what "outputs" is it configured for??
@@ -1445,14 +1444,14 @@ namespace NorvoRo.Loadbank
                 //rebuild from extended IO...
                 if (LouverClosedLimitFwdSwitch > 0)
                 {
-                    if (LastPayload.ExtendedOutputsBits.IsSet(LouverClosedLimitFwdSwitch))
+                    if (ExtensionMethods.IsSet(LastPayload.ExtendedOutputsBits, LouverClosedLimitFwdSwitch))
                     {
                         lbs |= aHardwareConfig.LouverBitState.CloseOn;
                     }
                 }
                 if (LouverOpenLimitFwdSwitch > 0)
                 {
-                    if (LastPayload.ExtendedOutputsBits.IsSet(LouverOpenLimitFwdSwitch))
+                    if (ExtensionMethods.IsSet(LastPayload.ExtendedOutputsBits, LouverOpenLimitFwdSwitch))
                     {
                         lbs |= aHardwareConfig.LouverBitState.OpenOn;
                     }
@@ -1480,7 +1479,7 @@ namespace NorvoRo.Loadbank
                 uint mask = hwc.GetExtendedOutputsMaskForFeature(theItem);
 
                 //Set the lone bit for the specified action to the specified state...
-                newIO2 = newIO2.SetBitsFromMask(mask, State);
+                newIO2 = ExtensionMethods.SetBitsFromMask(newIO2, mask, State);
             }
 
             return newIO2;
@@ -1656,7 +1655,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_PAGE_UNIT;
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_PAGEMODE;
             byte[] outPayload = System.BitConverter.GetBytes(SecondsToPageFor);
 
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
@@ -1703,7 +1702,7 @@ namespace NorvoRo.Loadbank
         public ResultStatus SetLoadPower(Socket _sockSYNC, int Watts, int VARs, uint DelayMS)
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
-            uint outCMD = (uint)lbCMDS.LBCMD_SETLOADPOWER;
+            uint outCMD = (uint)lbCMDS.LBCMD_SETLOAD_POWER;
 
             List<byte> Bytes = new List<byte>();
             Bytes.AddRange(BitConverter.GetBytes(Watts));
@@ -1732,7 +1731,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_SETIO;
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_SOFTIOSTATE;
             List<byte> Bytes = new List<byte>();
             Bytes.AddRange(BitConverter.GetBytes(newIO));
             Bytes.AddRange(BitConverter.GetBytes(DelayMS));
@@ -1952,7 +1951,7 @@ namespace NorvoRo.Loadbank
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
             o = new LoadbankSensorConfig();
 
-            uint outCMD = (uint)lbCMDS.LBCMD_GET_PERIPH_SENSOR_CONFIG;
+            uint outCMD = (uint)lbCMDS.LBCMD_GET_PERIPHCONFIG;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -1974,7 +1973,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_SET_PERIPH_SENSOR_CONFIG;
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_PERIPHCONFIG;
             byte[] outPayload = o.ToBytes();
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -1998,7 +1997,7 @@ namespace NorvoRo.Loadbank
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
             o = new LoadbankSensorValues();
 
-            uint outCMD = (uint)lbCMDS.LBCMD_GET_PERIPH_SENSOR_VALUES;
+            uint outCMD = (uint)lbCMDS.LBCMD_GET_PERIPHVALS;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -2365,7 +2364,7 @@ namespace NorvoRo.Loadbank
         public LogEntry GetSysLogEntry(Socket _sockSYNC, uint index)
         {
             LogEntry le = new LogEntry();
-            uint outCMD = (UInt32)lbCMDS.LBCMD_GET_SYSLOGS_ENTRY;
+            uint outCMD = (UInt32)lbCMDS.LBCMD_GET_LOGENTRY;
             byte[] outPayload = System.BitConverter.GetBytes(index);
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -2381,7 +2380,7 @@ namespace NorvoRo.Loadbank
         public LogEntryResponse GetSysLogChunk(Socket _sockSYNC, int index)
         {
             LogEntryResponse le = new LogEntryResponse();
-            uint outCMD = (UInt32)lbCMDS.LBCMD_GET_SYSLOGS_CHUNK;
+            uint outCMD = (UInt32)lbCMDS.LBCMD_GET_SYSLOGENTRIES;
             List<byte> aryBytes = new List<byte>();
             aryBytes.AddRange(System.BitConverter.GetBytes(index));
             byte[] outPayload = aryBytes.ToArray();
@@ -2406,7 +2405,7 @@ namespace NorvoRo.Loadbank
         public ResultStatus ClearSysLog(Socket _sockSYNC)
         {
             ResultStatus theRS = ResultStatus.CALL_IS_DEFAULT;
-            uint outCMD = (UInt32)lbCMDS.LBCMD_CLEAR_SYSLOGS;
+            uint outCMD = (UInt32)lbCMDS.LBCMD_CLEAR_LOGS;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transLong.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transLong.GetCommand(loadedBytes);
@@ -2428,7 +2427,7 @@ namespace NorvoRo.Loadbank
         public MeterLogEntryResponse GetMeterLogEntry(Socket _sockSYNC, int index)
         {
             MeterLogEntryResponse le = new MeterLogEntryResponse();
-            uint outCMD = (UInt32)lbCMDS.LBCMD_GET_METERLOG_ENTRY;
+            uint outCMD = (UInt32)lbCMDS.LBCMD_GET_METER_LOG;
 
             byte[] outPayload = System.BitConverter.GetBytes(index);
             byte[] loadedBytes = transLong.WriteReadMessage(_sockSYNC, outCMD, outPayload);
@@ -2449,7 +2448,7 @@ namespace NorvoRo.Loadbank
         public MeterLogEntryResponse GetMeterLogFilePart(Socket _sockSYNC, int index, int Year, int WeekNum)
         {
             MeterLogEntryResponse le = new MeterLogEntryResponse();
-            uint outCMD = (UInt32)lbCMDS.LBCMD_GET_METERLOG_IN_FILE_PART;
+            uint outCMD = (UInt32)lbCMDS.LBCMD_GET_METERFILE_LOG;
 
             List<byte> aryPayload = new List<byte>();
             aryPayload.AddRange(System.BitConverter.GetBytes(index));
@@ -2476,7 +2475,7 @@ namespace NorvoRo.Loadbank
         public MeterClearResult ClearMeterLog(Socket _sockSYNC, int index)
         {
             MeterClearResult le = new MeterClearResult();
-            uint outCMD = (UInt32)lbCMDS.LBCMD_CLEAR_METERLOG_ENTRY;
+            uint outCMD = (UInt32)lbCMDS.LBCMD_CLEAR_METER_LOG;
             byte[] outPayload = System.BitConverter.GetBytes(index);
             byte[] loadedBytes = transLong.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transLong.GetCommand(loadedBytes);
@@ -2497,7 +2496,7 @@ namespace NorvoRo.Loadbank
         public PeriphLogEntryResponse GetPeriphLogFilePart(Socket _sockSYNC, int index, int Year, int WeekNum)
         {
             PeriphLogEntryResponse le = new PeriphLogEntryResponse();
-            uint outCMD = (UInt32)lbCMDS.LBCMD_GET_PERIPHLOG_IN_FILE_PART;
+            uint outCMD = (UInt32)lbCMDS.LBCMD_GET_PERIPHFILE_LOG;
 
             List<byte> aryPayload = new List<byte>();
             aryPayload.AddRange(System.BitConverter.GetBytes(index));
@@ -2524,7 +2523,7 @@ namespace NorvoRo.Loadbank
         public MeterClearResult ClearPeriphLog(Socket _sockSYNC, int index)
         {
             MeterClearResult le = new MeterClearResult();
-            uint outCMD = (UInt32)lbCMDS.LBCMD_CLEAR_PERIPHLOG_ENTRY;
+            uint outCMD = (UInt32)lbCMDS.LBCMD_CLEAR_PERIPH_LOG;
             byte[] outPayload = System.BitConverter.GetBytes(index);
             byte[] loadedBytes = transLong.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transLong.GetCommand(loadedBytes);
@@ -2547,7 +2546,7 @@ namespace NorvoRo.Loadbank
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
             List<uint> relayList = new List<uint>();
 
-            uint outCMD = (uint)lbCMDS.LBCMD_GET_RELAY_COUNTS;
+            uint outCMD = (uint)lbCMDS.LBCMD_GET_RELAYCOUNTS;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -2581,7 +2580,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_CLEAR_RELAY_COUNTS;
+            uint outCMD = (uint)lbCMDS.LBCMD_CLEAR_RELAYCOUNTS;
             var outPayload1 = System.BitConverter.GetBytes(RelayIndex);
             var outPayload2 = System.BitConverter.GetBytes(NewCounts);
             List<byte> outPayload3 = new List<byte>(outPayload1);
@@ -2621,7 +2620,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_CLEAR_ALARMS;
+            uint outCMD = (uint)lbCMDS.LBCMD_RESET_FAULT;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -2643,7 +2642,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_SETEXT_IO;
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_EXTOUTPUTS;
             byte[] outPayload = BitConverter.GetBytes(IO2);
 
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
@@ -2665,7 +2664,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_SETLOUVERS;
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_LOUVERS;
             List<byte> Bytes = new List<byte>();
             Bytes.AddRange(BitConverter.GetBytes((uint)(Opening ? 1 : 0)));
             Bytes.AddRange(BitConverter.GetBytes(Seconds));
@@ -2692,7 +2691,7 @@ namespace NorvoRo.Loadbank
 
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_SET_TEMPERATURE_SETUP;
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_TEMPSETUP;
             byte[] outPayload = ts.ToBytes();
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -2715,7 +2714,7 @@ namespace NorvoRo.Loadbank
 
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_GET_TEMPERATURE_STATUSES;
+            uint outCMD = (uint)lbCMDS.LBCMD_GET_TEMPSTATUS;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -2758,7 +2757,7 @@ namespace NorvoRo.Loadbank
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
             TemperatureF = float.NaN;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_GET_BOARD_TEMP;
+            uint outCMD = (uint)lbCMDS.LBCMD_GET_ONBOARDTEMP;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -2790,7 +2789,7 @@ namespace NorvoRo.Loadbank
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
             PalVersion = UInt16.MaxValue;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_GET_PAL_VERSION;
+            uint outCMD = (uint)lbCMDS.LBCMD_GET_PALVERSION;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -2820,7 +2819,7 @@ namespace NorvoRo.Loadbank
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
             BootloaderVersion = "--";
 
-            uint outCMD = (uint)lbCMDS.LBCMD_GET_BOOTLOADER_VERSION;
+            uint outCMD = (uint)lbCMDS.LBCMD_GET_BOOTLOADER_VER;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -2850,7 +2849,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_GET_NAMEPLATES;
+            uint outCMD = (uint)lbCMDS.LBCMD_GET_LBINFO;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -2874,7 +2873,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_SET_DIRECT_OUTPUTS;
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_DIRECTIO;
             byte[] outPayload = System.BitConverter.GetBytes(OutputPinStates);
 
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
@@ -2898,7 +2897,7 @@ namespace NorvoRo.Loadbank
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
             OutputPinStates = UInt32.MaxValue;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_GET_DIRECT_OUTPUTS;
+            uint outCMD = (uint)lbCMDS.LBCMD_GET_RELAYSTATUS;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -2935,7 +2934,7 @@ namespace NorvoRo.Loadbank
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
             InputPinStates = UInt32.MaxValue;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_GET_DIRECT_INPUTS;
+            uint outCMD = (uint)lbCMDS.LBCMD_GETDIRECTINPUTS;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -2968,7 +2967,7 @@ namespace NorvoRo.Loadbank
         {
             byte[] fromRemote = new byte[0];
 
-            uint outCMD = (uint)lbCMDS.LBCMD_TEST_COMM;
+            uint outCMD = (uint)lbCMDS.LBCMD_COMM_TEST;
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
             byte[] mdata = transport.GetData(loadedBytes);
@@ -2986,7 +2985,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus theRS = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_SEND_FLASH_PROGRAM;
+            uint outCMD = (uint)lbCMDS.LBCMD_PROGRAM_FLASH;
             
             List<byte> aryPayload = new List<byte>();
             aryPayload.AddRange(System.BitConverter.GetBytes(Address));
@@ -3013,7 +3012,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus theRS = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_SYSTEM_REBOOT;
+            uint outCMD = (uint)lbCMDS.LBCMD_REBOOT;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload, 0);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -3036,7 +3035,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus theRS = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)lbCMDS.LBCMD_ERASE_FLASH_BLOCK;
+            uint outCMD = (uint)lbCMDS.LBCMD_ERASE_FLASH;
             byte[] outPayload = System.BitConverter.GetBytes(Address);
             byte[] loadedBytes = transLong.WriteReadMessage(_sockSYNC, outCMD, outPayload, 0);
             uint mCommand = transLong.GetCommand(loadedBytes);
@@ -3059,7 +3058,7 @@ namespace NorvoRo.Loadbank
             ResultStatus theRS = ResultStatus.CALL_IS_DEFAULT;
 
             // End uses the same command for both versions.
-            uint outCMD = StartProgramming ? (uint)lbCMDS.LBCMD_START_PROGRAMMING : (uint)lbCMDS.LBCMD_END_PROGRAMMING;
+            uint outCMD = StartProgramming ? (uint)lbCMDS.LBCMD_START_FLASHER : (uint)lbCMDS.LBCMD_END_FLASHER;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload, 0);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -3081,7 +3080,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus theRS = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = StartProgramming ? (uint)lbCMDS.LBCMD_START_PROGRAMMING2 : (uint)lbCMDS.LBCMD_END_PROGRAMMING;
+            uint outCMD = StartProgramming ? (uint)lbCMDS.LBCMD_G5PROGFLASH_START : (uint)lbCMDS.LBCMD_END_FLASHER;
             // Only the start command carries the CRC.
             byte[] outPayload = StartProgramming ? System.BitConverter.GetBytes(CRC) : new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload, 0);
@@ -3107,7 +3106,7 @@ namespace NorvoRo.Loadbank
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
             theConfig = new EmulatorConfigTCP();
 
-            uint outCMD = (uint)TPCCommands.LbCmds.GET_EMULATOR_CONFIG;
+            uint outCMD = (uint)lbCMDS.LBCMD_GET_EMU_CONFIG;
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, new byte[0]);
             UInt32 inCMD = transport.GetCommand(loadedBytes);
             byte[] mdata = transport.GetData(loadedBytes);
@@ -3126,7 +3125,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)TPCCommands.LbCmds.SET_EMULATOR_CONFIG;
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_EMU_CONFIG;
             byte[] outPayload = EmulatorConfigTCP.ToBytes(theConfig);
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             UInt32 inCMD = transport.GetCommand(loadedBytes);
@@ -3146,7 +3145,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = (uint)TPCCommands.LbCmds.SET_EMULATOR_RMS;
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_EMU_RMSFUDGE;
             List<byte> aryBytes = new List<byte>();
             aryBytes.AddRange(System.BitConverter.GetBytes(useRMSFudge ? 1 : 0));
             aryBytes.AddRange(System.BitConverter.GetBytes(RMSFudge));
@@ -3228,7 +3227,7 @@ namespace NorvoRo.Loadbank
             WFC = uint.MaxValue;
             RFC = uint.MaxValue;
 
-            uint outCMD = (uint)TPCCommands.LbCmds.GET_FAIL_CALL_COUNTS;
+            uint outCMD = (uint)lbCMDS.LBCMD_GET_FAILCOUNT;
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, new byte[0]);
             UInt32 inCMD = transport.GetCommand(loadedBytes);
             byte[] mdata = transport.GetData(loadedBytes);

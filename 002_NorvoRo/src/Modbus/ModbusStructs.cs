@@ -24,6 +24,23 @@ namespace NorvoRo.Modbus
         Encapsulated_Interface_Transport = 0x2B,/*MODBUS standard item 43 MEI type 14, device identification*/
     }
     /// <summary>
+    /// Exception code carried in the second byte of a Modbus exception reply (function code | 0x80).
+    /// </summary>
+    public enum ExceptionCode : byte
+    {
+        No_Error = 0x00,
+        Illegal_Function = 0x01,
+        Illegal_Data_Address = 0x02,
+        Illegal_Data_Value = 0x03,
+        Slave_Device_Failure = 0x04,
+        Acknowledge = 0x05,
+        Slave_Device_Busy = 0x06,
+        Negative_Acknowledge = 0x07,
+        Memory_Parity_Error = 0x08,
+        Gateway_Path_Unavailable = 0x0A,
+        Gateway_Target_Device_Failed_To_Respond = 0x0B,
+    }
+    /// <summary>
     /// byte2 of the response to MEI type 14 MEI query is one of these.
     /// </summary>
     public enum MEITypeEnum : byte

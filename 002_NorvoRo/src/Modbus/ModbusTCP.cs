@@ -147,7 +147,7 @@ namespace NorvoRo.Modbus
 			, byte[] msgdata)
 		{
 			List<byte> Message = new List<byte>();
-			Message.Add((byte)NorvoRo.Modbus.Func.READ_HOLDING);
+			Message.Add((byte)NorvoRo.Modbus.Func.READ_HOLDING_REGISTERS);
 			// Byte count is a single byte, so msgdata longer than 255 bytes wraps the count.
 			Message.Add((byte)(msgdata.Length));
 			Message.AddRange(msgdata);
@@ -168,7 +168,7 @@ namespace NorvoRo.Modbus
 			, byte[] msgdata)
 		{
 			List<byte> Message = new List<byte>();
-			Message.Add((byte)NorvoRo.Modbus.Func.READ_INPUT);
+			Message.Add((byte)NorvoRo.Modbus.Func.READ_INPUT_REGISTERS);
 			Message.Add((byte)(msgdata.Length));
 			Message.AddRange(msgdata);
 

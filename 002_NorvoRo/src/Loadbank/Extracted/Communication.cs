@@ -174,12 +174,7 @@ namespace NorvoRo.Loadbank.Extracted
             int MAX_READ_SIZE = ((1024 * 64) - 1);
             double DURATION_WARNING = 30;
 
-            var remoteIP = sock?.RemoteEndPoint;
-
-            // Reading RemoteEndPoint here throws on a null socket, even though the line above
-            // allows null.
-            if (((IPEndPoint)sock.RemoteEndPoint).Port == 6606)
-                DURATION_WARNING += 200;
+            EndPoint remoteIP = null;
 
             // Slow-read warning threshold in ms: base 30, plus 200 for port 6606, plus 50 for
             // timeouts over 2 s.
@@ -190,7 +185,7 @@ namespace NorvoRo.Loadbank.Extracted
 
             DateTime start = DateTime.Now;
             // Saved so the per-call timeout changes can be undone afterwards.
-            int ReceiveTimeout = sock.ReceiveTimeout;
+            int ReceiveTimeout = 0;
 
             int leftTimeout = (int)Math.Ceiling(timeout.TotalMilliseconds);
 
@@ -207,6 +202,13 @@ namespace NorvoRo.Loadbank.Extracted
 
             try
             {
+                // Read inside the try: a socket that never connected (or was closed by a failed
+                // connect) throws here, and the read then reports 0 bytes.
+                ReceiveTimeout = sock.ReceiveTimeout;
+                remoteIP = sock.RemoteEndPoint;
+                if ((remoteIP as IPEndPoint)?.Port == 6606)
+                    DURATION_WARNING += 200;
+
                 data = new byte[NeededBytes];
 
                 int offset = 0;

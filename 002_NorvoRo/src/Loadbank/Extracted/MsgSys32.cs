@@ -80,7 +80,7 @@ namespace NorvoRo.Loadbank.Extracted
             return out_msg.ToArray();
         }
 
-        public Byte[] WriteReadMessage(Socket s, UInt32 outCMD, Byte[] outData, int msSleepTime)
+        public Byte[] WriteReadMessage(Socket s, UInt32 outCMD, Byte[] outData, int msSleepTime = 0)
         {
             Byte[] out_msg = BuildMessage(outCMD, outData);
             Byte[] in_msg = new Byte[0];

@@ -49,7 +49,7 @@ namespace NorvoRo.Loadbank.TemperatureDevice
 
             try
             {
-                Socket s = Communication.CreateSocket(SocketType.Raw, false);
+                Socket s = Communication.CreateSocket(-1, false);
                 int iErr = Communication.TimeoutConnectWithErrorCode(s, ip, TemperatureDevice_Eth_Port, 2000);
                 if (iErr == 0)
                 {
@@ -101,7 +101,7 @@ namespace NorvoRo.Loadbank.TemperatureDevice
 
             try
             {
-                Socket s = Communication.CreateSocket(SocketType.Raw, false);
+                Socket s = Communication.CreateSocket(-1, false);
                 int iErr = Communication.TimeoutConnectWithErrorCode(s, ip, TemperatureDevice_Eth_Port, 2000);
                 if (iErr == 0)
                 {

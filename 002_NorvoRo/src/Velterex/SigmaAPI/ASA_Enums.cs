@@ -21,6 +21,7 @@ namespace Velterex.SigmaAPI
 	[Flags]
 	public enum SigmaAlarmFlags : uint
 	{
+		NoAlarms = 0x0000,
 		AirFailureActive = 0x0001,
 		OverTemperatureActive = 0x0002,
 		FanOverVoltageActive = 0x0004,
@@ -32,6 +33,15 @@ namespace Velterex.SigmaAPI
 		PressureSensorFailActive = 0x0800,
 		LeakDetectActive = 0x1000,
 		SensorFailActive = 0x2000
+	}
+	/// <summary>
+	/// Bits of the sensor setup register 4007 (SigmaFullPayload.SensorSetup): the low byte is
+	/// the sensor count, bit 8 selects Celsius (SI) units.
+	/// </summary>
+	[Flags]
+	public enum SigmaSensorSetup : ushort
+	{
+		Bit08_ConvertToCelcius = 0x0100
 	}
 	/// <summary>
 	/// Members after Unknown count up from 1, so inserting one shifts every later code.

@@ -912,9 +912,6 @@ namespace Velterex.SigmaAPI
                     break;
                 default:
                 case SigmaSensorType.Unknown:
-                case SigmaSensorType.Unused_7:
-                case SigmaSensorType.Unused_E:
-                case SigmaSensorType.Unused_F:
                     rv = "";
                     break;
             }

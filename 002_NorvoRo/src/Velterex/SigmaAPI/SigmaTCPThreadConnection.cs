@@ -199,7 +199,7 @@ namespace Velterex.SigmaAPI
 		SigmaFullPayload globalpayload = new SigmaFullPayload();
 		ReadDeviceInformationResponsePDU diagDeviceID = null;
 		SigmaAlarmFlags latched_Alarms = 0;
-		PowerTriangle DefaultCapacity = PowerTriangle.CreateFakeTriangleFromNaNVolts();
+		PowerTriangle DefaultCapacity = PowerTriangle.CreateFakeTriangleFromNaNVolts(0, 0);
 
 		public double[] aryPlaceHolderOperating = new double[] { double.NaN, double.NaN };
 		public double[] aryPlaceHolderPower = new double[] { double.NaN, double.NaN, double.NaN };
@@ -277,8 +277,7 @@ namespace Velterex.SigmaAPI
 		#region CONSTRUCTOR
 		public SigmaTCPThreadConnection(SynchronizationContext Context, IPAddress ipaddress, ushort port)
 		{
-			// The port argument is ignored here, and the connection always uses 502.
-			cSigmaTCPThreadConnection(Context, ipaddress, SIGMA_SOFTWARE_PORT, true, null);
+			cSigmaTCPThreadConnection(Context, ipaddress, port, true, null);
 		}
 		public SigmaTCPThreadConnection(SynchronizationContext Context, string ipaddress, ushort port, bool isASYNC, AutoResetEvent tware)
 		{
@@ -762,6 +761,8 @@ namespace Velterex.SigmaAPI
 				ThingsIWantToDoOnConnectAndReconnect();
 
 			doneWithSetup = true;
+			// Signalled after setup whether or not the connection came up, as the loadbank does.
+			(lttca as lttcThreadArgument)?.twARE?.Set();
 
 			Thread.Sleep(20); //just icing on the cake
 			while ((ThreadKeepGoing))
