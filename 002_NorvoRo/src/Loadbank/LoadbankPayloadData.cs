@@ -285,7 +285,7 @@ namespace NorvoRo.Loadbank
             lpd.supportsAppliedPower = false;
  
             // Each cumulative size marks where one optional block ends. Base is 44 bytes, then 48,
-            // 72, 80, 84, 88, 92, 100, 104 and 108.
+            // 72, 80, 84, 88, 92, 100, 104 and 112.
             int szPart2 = 11 * 4;
             int szPart3 = 4 + szPart2;
             int szPart4 = 24 + szPart3;
