@@ -208,6 +208,10 @@ namespace NorvoRo.Tests {
 			string text = CustomPreBuiltModel.CMToString(m);
 			Assert.StartsWith("Config: \"LPH400_SigmaLT\"", text);
 			Assert.Contains("\t [480V @ 60Hz] =>  [5.0 KW] [10.0 KW] [10.0 KW] [25.0 KW] [50.0 KW] [100.0 KW] [100.0 KW] [100.0 KW] => [400.0 KW, 0.0 KVAR]", text);
+			string dump = CustomPreBuiltModel.DumpToUsefullRx(m);
+			Assert.Contains("[2]  {LPH400} \"LPH400\"", dump);
+			Assert.Contains("\t PowerMeter: [ACUVIM_ii]", dump);
+			Assert.DoesNotContain("Alarm1", dump); // alarm lines only when the model's flag is set
 		}
 	}
 }

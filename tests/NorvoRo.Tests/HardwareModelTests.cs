@@ -178,6 +178,17 @@ namespace NorvoRo.Tests {
 			Assert.Equal(new[] { 240, 125000.0 }, new[] { at240.SystemVolts, at240.W });
 		}
 
+		[Theory]
+		[InlineData(240u, new[] { 500, 500, 1000.0 })] // 500, 1000, then the 500 left to reach 2000, sorted
+		[InlineData(0u, new double[0])]                 // no second mode: tap 1 stays empty
+		public void GatewayNamePlateBecomesDoublingSteps(uint volts2, double[] tap1) {
+			aHardwareConfig ecu = aHardwareConfig.GetAConfigFromModelIndex((int)SupportedHWConfigs.Gateway_ECU_LBD100);
+			ecu.SetTaps(new GatewayNamePlates { Frequency = 60, Volts1 = 480, MinStepWatts1 = 1000, CapacityWatts1 = 10000, Volts2 = volts2, MinStepWatts2 = 500, CapacityWatts2 = 2000 });
+			// 1000, 2000, 4000 would pass 10000 with 8000, so the last step is trimmed to 3000.
+			Assert.Equal(new[] { 1000, 2000, 3000, 4000.0 }, ecu.GetTapPositionPowerValuesBase(0).Select(p => p.W));
+			Assert.Equal(tap1, ecu.GetTapPositionPowerValuesBase(1).Select(p => p.W));
+		}
+
 		// ---- job 4: switch-resistance plan ----
 		[Fact]
 		public void SwitchResistancePlan() {
