@@ -122,6 +122,7 @@ namespace NorvoRo.Tests {
 			Assert.Equal(new[] { 480, 60, 500000.0 }, new[] { t0.SystemVolts, t0.Frequency, t0.W });
 			Assert.Equal(new[] { 240, 60, 500000.0 }, new[] { t1.SystemVolts, t1.Frequency, t1.W });
 			Assert.False(c.GetComputedTapPositionCapacityBase(2).SeemsValid);
+			Assert.Equal(new[] { 9, 18 }, new int[] { c.OverVoltagePercent, c.OverPowerPercent }); // over-power starts from its own 18 %
 			Assert.Equal(300000, c.GetComputedTapPositionCapacity(0, Ses(8, 7), true).W); // 200 kW switch off
 			DataTable taps = c.GetTapPositionTable();
 			Assert.Equal(new[] { 0.0, 480, 240 }, taps.Rows.Cast<DataRow>().Select(r => (double)r["TapPositionVoltage"]));
