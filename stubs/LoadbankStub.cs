@@ -189,7 +189,6 @@ namespace NorvoRo.Stubs {
 				case lbCMDS.LBCMD_CLEAR_PERIPH_LOG: return ClearOneWeek(PeriphLog);
 				case lbCMDS.LBCMD_GET_RELAYCOUNTS: return Cat(OK, RelayCounts.SelectMany(v => BitConverter.GetBytes(v)).ToArray());
 				case lbCMDS.LBCMD_CLEAR_RELAYCOUNTS:
-					if (U(0) == uint.MaxValue) { for (int i = 0; i < RelayCounts.Count; i++) RelayCounts[i] = U(4); return Cat(OK); }
 					if (U(0) >= RelayCounts.Count) return Cat(FAIL);
 					RelayCounts[I(0)] = U(4); return Cat(OK);
 				case lbCMDS.LBCMD_GET_ONBOARDTEMP: return Cat(OK, BoardTemperatureF);

@@ -891,9 +891,8 @@ namespace NorvoRo.Loadbank
                         ConsoleWriteLine(_ipaddress, "(async) GET_ARBITRARYSTORAGE returned");
 
                         ArbitraryStorage data = new ArbitraryStorage();
-                        // Parse starts at offset 0 here, while the sync reads skip a 4-byte status
-                        // first.
-                        bool bParseResult = data.TryParse(mdata, 0);
+                        // The storage follows a 4-byte status, as in the sync reads.
+                        bool bParseResult = data.TryParse(mdata, 4);
 
                         _LastArbitraryStorage = data;
                         // Rebuilds the hardware config so switch names from the new storage take
