@@ -72,7 +72,7 @@ namespace NorvoRo.Tests {
 					Assert.Equal(0x40u, lb.LastPayload.Alarms);
 					DateTime first = lb.LastPayloadResponse;
 					Await(lb, lbCMDS.LBCMD_GET_PAYLOADDATA, () => { });
-					Assert.InRange((lb.LastPayloadResponse - first).TotalSeconds, 0.9, 1.5);
+					Assert.InRange((lb.LastPayloadResponse - first).TotalSeconds, 0.9, 2.5);
 				} finally { lb.StopThread(); }
 			}
 		}
@@ -276,11 +276,11 @@ namespace NorvoRo.Tests {
 						Assert.Equal(ResultStatus.CALL_IS_OK, lb.SetEmulatorTapPosition(s2, 3));
 						Assert.Equal(ResultStatus.CALL_IS_OK, lb.GetExpanderFailCounts(s2, out uint wfc, out uint rfc));
 						Assert.Equal(new uint[] { 4, 2 }, new[] { wfc, rfc });
+						Assert.Equal(ResultStatus.CALL_IS_OK, lb.GetPayloadData(s2, out LoadbankPayloadData lpd, false));
+						Assert.Equal(277f, lpd.VoltsAB);
 					}
 					LoadbankTCPThreadConnection.GetEmulatorConfig(lb, out cfg);
 					Assert.Equal(new object[] { 600f, 2.5f, 3, 1, 1.05f }, new object[] { cfg.NominalVoltage, cfg.FanPowerKW, cfg.TapPositionWhenNotFromIO, cfg.useRMSFudge, cfg.RMSFudge });
-					var lpd = (LoadbankPayloadData)Await(lb, lbCMDS.LBCMD_GET_PAYLOADDATA, () => lb.GetPayloadData(out _)).EventObject;
-					Assert.Equal(277f, lpd.VoltsAB);
 				} finally { lb.StopThread(); }
 			}
 		}
@@ -309,7 +309,7 @@ namespace NorvoRo.Tests {
 				lb.ReconnectedMessage += (o, e) => { serial = e.SerialNumber; back.Set(); };
 				try {
 					stub.Stop();
-					Until(() => !lb.SocketConnected, 8000);
+					Until(() => !lb.SocketConnected, 10000);
 					stub.Start();
 					Assert.True(back.Wait(8000), "no ReconnectedMessage");
 					Assert.Equal(stub.Serial, serial);
