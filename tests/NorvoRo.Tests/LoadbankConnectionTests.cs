@@ -333,6 +333,8 @@ namespace NorvoRo.Tests {
 				Assert.Equal(ResultStatus.CALL_IS_WRONG_RESPONSE, lb.GetBoardTemperature(out float t));
 				Assert.True(float.IsNaN(t));
 				Assert.Empty(lb.GetSysLogs(null));
+				Assert.False(lb.SocketConnected);
+				Assert.Equal(ResultStatus.CALL_IS_DEFAULT, LoadbankTCPThreadConnection.GetEmulatorConfig(lb, out _));
 			} finally { lb.StopThread(); }
 			Assert.Equal(ValidParseEnum.FALSE, LoadbankTCPThreadConnection.IsolatedGetLoadbankModelData(IPAddress.Loopback, out int err).ValidParse);
 			Assert.NotEqual(0, err);

@@ -98,6 +98,17 @@ namespace NorvoRo.Tests {
 					Assert.Equal(new[] { "021EC0001201", "021EC0001202", "021EC0001203" }, conn.LastChildren.Select(c => c.MAC));
 					Assert.Equal(7.77, conn.LastChildren[1].CurrentB, 9);
 					Assert.Equal("SigmaG_1200", conn.SerialNumber);
+
+					// The gateway goes away and comes back on the same port.
+					var back = new ManualResetEvent(false);
+					conn.ReconnectedMessage += (s, e) => back.Set();
+					gw.Dispose();
+					Thread.Sleep(1000);
+					using (var again = Gateway(gw.Port, 3)) {
+						again.Set32(4045, 999);
+						Assert.True(back.WaitOne(15000), "no ReconnectedMessage");
+						Until(() => Near(conn.LastGlobalPayload.KW, 9.99), "the restarted gateway's registers");
+					}
 				} finally { conn.StopThread(); }
 			}
 		}
@@ -119,12 +130,14 @@ namespace NorvoRo.Tests {
 
 					conn.TriggerApplyLoad();
 					Until(() => gw.Get(89) == 1, "accept");
+					Until(() => conn.LastLoadSync.ValidParse == ValidParseEnum.TRUE && conn.LastLoadSync.LoadAcceptReject == 1 && conn.LastLoadSync.LoadAcceptSync == 1, "load sync polled");
 					conn.TriggerRejectLoad();
 					Until(() => gw.Get(89) == 0, "reject");
 
-					conn.TriggerSetLoad(20, 0, 0);
-					Until(() => gw.Get(89) == 1 && gw.Get(4058) == 2000, "set load");
-					Until(() => Near(conn.LastGlobalPayload.RequestedWatts, 20000) && Near(conn.LastGlobalPayload.RequestedVAR, 0), "set load read back");
+					conn.TriggerSetLoad(1.15, 0, 33.3); // to the nearest hundredth
+					Until(() => gw.Get(89) == 1 && gw.Get(4058) == 115, "set load");
+					Assert.Equal(3330, gw.Get(4062));
+					Until(() => Near(conn.LastGlobalPayload.RequestedWatts, 1150), "set load read back");
 				} finally { conn.StopThread(); }
 			}
 		}

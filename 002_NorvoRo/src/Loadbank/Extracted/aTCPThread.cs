@@ -103,6 +103,8 @@ namespace NorvoRo.Loadbank.Extracted
 
             Socket s = Communication.CreateSocket(_ReceiveTimeout, true);
             int SocketErrorCode = Communication.TimeoutConnectWithErrorCode(s, _ipaddress, _port, _Default_ConnectTimeout);
+            // A refused connect is closed: under Mono a later read on it would mark it connected.
+            if (SocketErrorCode != 0) { s.Close(); }
             _sockASYNC = s;
 
             return _sockASYNC.Connected;

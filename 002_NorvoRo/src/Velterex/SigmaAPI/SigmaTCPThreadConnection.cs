@@ -907,6 +907,10 @@ namespace Velterex.SigmaAPI
                         //this sets the Global Payload
                         setGlobalPayload(sfp, dtNow);
 
+						WhereInLoop = "GetSigmaLoadSyncAccept";
+						if (GetSigmaLoadSyncAccept(sls))
+							loadsync = sls;
+
 						WhereInLoop = "GetSigmaGlobalSensors";
 
 						//it needs to have gotten a major update on the RGSSM to be valid here
@@ -1392,7 +1396,11 @@ namespace Velterex.SigmaAPI
 				Count = RegisterCount
 			};
 			bool VERBOSE = false;
-			if (s.RemoteEndPoint is IPEndPoint ep)
+			// Read once and guarded: under Mono the getter throws once the peer is gone, and the
+			// read must then fail as any failed read does.
+			EndPoint remote = null;
+			try { remote = s.RemoteEndPoint; } catch (SocketException) { }
+			if (remote is IPEndPoint ep)
 			{
 				if ("192.168.2.54".Equals(ep.Address?.ToString() ?? ""))
 				{
@@ -1405,7 +1413,7 @@ namespace Velterex.SigmaAPI
 			// address 1.
 			ModbusTCP resTCP = BackAndForth(s, ref TransactionID, reqPDU, 100);
 			if (VERBOSE)
-				Console.WriteLine(DateTime.Now.ToString() + " ::: [" + s.RemoteEndPoint?.ToString() + "] SimpleReadHolding.BackAndForth() => " + resTCP);
+				Console.WriteLine(DateTime.Now.ToString() + " ::: [" + remote?.ToString() + "] SimpleReadHolding.BackAndForth() => " + resTCP);
 			var response = resTCP.ParseMessageAsResponse();
 
 			if (response == null || response.isError)
@@ -1420,7 +1428,7 @@ namespace Velterex.SigmaAPI
 				}
 				else
 				{
-					Console.WriteLine(DateTime.Now.ToString() + " ::: [" + s.RemoteEndPoint?.ToString() + "] SimpleReadHolding(" + Addy + ", " + RegisterCount + ") => " + (erPDU != null ? erPDU.Code : ExceptionCode.Acknowledge));
+					Console.WriteLine(DateTime.Now.ToString() + " ::: [" + remote?.ToString() + "] SimpleReadHolding(" + Addy + ", " + RegisterCount + ") => " + (erPDU != null ? erPDU.Code : ExceptionCode.Acknowledge));
 				}
 			}
 			return response;
@@ -1508,11 +1516,11 @@ namespace Velterex.SigmaAPI
 
 		static WriteMultipleRequestPDU WriteLoadVals(double KW, double KVARL, double KVARC)
 		{
-			// Values are scaled to hundredths. For example, 12.34 kW becomes 1234. Negative or NaN
-			// inputs give undefined uint results.
-			uint Kw = (uint)(KW * 100);
-			uint Kl = (uint)(KVARL * 100);
-			uint Kc = (uint)(KVARC * 100);
+			// Values are rounded to the nearest hundredth. For example, 12.34 kW becomes 1234 and
+			// 1.15 kW becomes 115. Negative or NaN inputs give undefined uint results.
+			uint Kw = (uint)Math.Round(KW * 100);
+			uint Kl = (uint)Math.Round(KVARL * 100);
+			uint Kc = (uint)Math.Round(KVARC * 100);
 
 			WriteMultipleRequestPDU wmrPDU = new WriteMultipleRequestPDU();
 			wmrPDU.CMD = Func.PRESET_MULTIPLE_REGISTERS;
