@@ -63,6 +63,12 @@ namespace NorvoRo.Tests {
 			}
 		}
 
+		[Fact]
+		public void CompactSmallKeypadKeepsTheDashBetweenZeroAndDecimal() {
+			using (var kp = new SmallNumericKeypad { JitterbugLayout = false })
+				Assert.Equal(new Point(50, 150), Find<Button>(kp, "btDash").Location);
+		}
+
 		static (RxKeyboard, TextBox) Hosted(RxKeyboard kp, string text, int maxLength = 32767, bool multiline = false) {
 			var tb = new TextBox { Text = text, MaxLength = maxLength, Multiline = multiline };
 			kp.ShowThisKeypad(tb);

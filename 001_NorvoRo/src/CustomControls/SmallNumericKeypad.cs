@@ -78,7 +78,7 @@ namespace NorvoRo.CustomControls
 
         /// <summary>
         /// Keys are 50 pixels square. The 60 pitch leaves a 10-pixel gap, and the 50 pitch leaves
-        /// none. Seven and dash are not moved here.
+        /// none. Seven is not moved here.
         /// </summary>
         protected override void JitterbugMode(bool Jitter)
         {
@@ -101,6 +101,7 @@ namespace NorvoRo.CustomControls
                 btEnterKey2.Location = new System.Drawing.Point(180, 120);
                 btZeroKey.Location = new System.Drawing.Point(0, 180);
                 btDecimalKey.Location = new System.Drawing.Point(120, 180);
+                btDash.Location = new System.Drawing.Point(60, 180);
             }
             else
             {
@@ -118,6 +119,7 @@ namespace NorvoRo.CustomControls
                 btEnterKey2.Location = new System.Drawing.Point(150, 100);
                 btZeroKey.Location = new System.Drawing.Point(0, 150);
                 btDecimalKey.Location = new System.Drawing.Point(100, 150);
+                btDash.Location = new System.Drawing.Point(50, 150);
             }
         }
         private void btKey_Click(object sender, EventArgs e)
