@@ -79,7 +79,7 @@ namespace NorvoRo.Tests {
 
 		[Fact]
 		public void BootpPacketRoundTripsWithVendorOptions() {
-			var p = new BOOTPPacket { OpCode = BOOTPOpCodeEnum.REQUEST, HType = HardwareTypeEnum.Ethernet, ui8HLen = 6, ui32XID = 0xA1B2C3D4, ui16Secs = 3, ui16Flags = 1,
+			var p = new BOOTPPacket { OpCode = BOOTPOpCodeEnum.REQUEST, HType = HardwareTypeEnum.Ethernet, ui8HLen = 6, ui32XID = 0xA1B2C3D4, ui16Secs = 3, ui16Flags = 0x8000,
 				ClientIPBootP = IPAddress.Parse("10.1.2.3"), TFTPServer = IPAddress.Parse("10.1.2.1"), pcSName = "tiva", pcFile = "emulator.bin" };
 			new byte[] { 0x02, 0x4C, 0x42, 0, 0, 0x05 }.CopyTo(p.pui8CHAddr, 0);
 			new byte[] { 99, 130, 83, 99, 53, 1, 1, 0, 12, 4, (byte)'e', (byte)'m', (byte)'u', (byte)'1', 255 }.CopyTo(p.pui8Vend, 0);

@@ -38,10 +38,10 @@ namespace NorvoRo.BOOTP
 			{ return ByteManip.ByteArrayToHEXString(pui8CHAddr, 0, ui8HLen, "-").Trim(new char[] { '-' }).ToUpper(); }
 		}
 		/// <summary>
-		/// Bit 0 of ui16Flags is tested here, so a flags value of 0x0001 reports broadcast and
-		/// 0x8000 does not.
+		/// The most significant bit of ui16Flags is tested here, so a flags value of 0x8000 reports
+		/// broadcast and 0x0001 does not.
 		/// </summary>
-		public bool isBroadcast { get { return (ui16Flags & 0x1) > 0; } }
+		public bool isBroadcast { get { return (ui16Flags & 0x8000) > 0; } }
 		// The client on an ethernet based machine will be handing out ips to requests of a MAC with an HLEN of 6 (6 byte MAC)
 		public bool isRequest_Eth_6 {
 			get
