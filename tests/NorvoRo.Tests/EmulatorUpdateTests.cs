@@ -76,6 +76,12 @@ namespace NorvoRo.Tests {
 			EmuUpdateServer.RefreshFirmwareFile();
 			Assert.Equal("RefreshFirmwareFile(" + bin + ".missing)", errors.Next(x => true, 0).Message);
 			Assert.Null(EmuUpdateServer.GetFirmwareInfo());
+			byte[] mac = { 0x02, 0x4C, 0x42, 0x00, 0x00, 0x07 };
+			using (var emu = new EmulatorStub(mac, Loopback8._Broadcast)) {
+				EmuUpdateServer.Start();
+				Assert.True(EmuUpdateServer.SendMagicPacket(IPAddress.Loopback, mac));
+				Assert.Equal("TFTPFile: no firmware loaded", errors.Next(x => x.Message.StartsWith("TFTPFile"), 10000).Message);
+			}
 		}
 	}
 }

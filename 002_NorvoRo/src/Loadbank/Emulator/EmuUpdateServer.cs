@@ -560,7 +560,14 @@ namespace NorvoRo.Loadbank.Emulator
             int iBlkNum = 1;
             byte[] pui8Firm = null;
 
-            pui8Firm = oFirmware.FileBytes;
+            var oFirmUse = oFirmware;
+            if (oFirmUse == null)
+            {
+                sTFTP_Child = DestoSock(sTFTP_Child);
+                TriggerErrorMessage(epRemote, "TFTPFile: no firmware loaded", null, null);
+                return;
+            }
+            pui8Firm = oFirmUse.FileBytes;
 
             UInt32 ui32Len = (uint)pui8Firm.Length;
             uint uiRecvFail = 0;
