@@ -42,7 +42,7 @@ namespace NorvoRo.Loadbank.Extracted
         {
             T instance = GetInstance<T>();
 
-            if (instance != null && data.Length > startIndex && startIndex >= 0)
+            if (instance != null && data.Length > startIndex && startIndex >= 0 && data.Length - startIndex >= Marshal.SizeOf(typeof(T)))
             {
                 // Unmanaged buffer sized to the remaining bytes; an exception before FreeHGlobal
                 // leaks it.
@@ -73,7 +73,7 @@ namespace NorvoRo.Loadbank.Extracted
 
             Result = GetInstance<T>();
 
-            if (Result != null && data.Length > startIndex && startIndex >= 0)
+            if (Result != null && data.Length > startIndex && startIndex >= 0 && data.Length - startIndex >= Marshal.SizeOf(typeof(T)))
             {
                 IntPtr handle = Marshal.AllocHGlobal(data.Length - startIndex);
 
