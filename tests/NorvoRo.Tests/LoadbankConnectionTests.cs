@@ -219,6 +219,7 @@ namespace NorvoRo.Tests {
 					var meter = new List<MeterLogEntry>();
 					lb.GetMeterLogsCancellable(meter, null, ct);
 					Assert.Equal(new float[] { 470, 471, 472, 473, 474, 475 }, meter.Select(m => m.voltsAB.avg));
+					Assert.Equal(MeterLogEntry.CSVHeaderLine().Split(',').Length, meter[0].__ToCSVLine().Split(',').Length);
 					meter.Clear();
 					lb.GetMeterLogsByDateRange(meter, null, ct, week10);
 					Assert.Equal(new float[] { 470, 471, 472 }, meter.Select(m => m.totalWatts.max));

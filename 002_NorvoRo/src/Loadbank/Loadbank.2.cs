@@ -174,7 +174,7 @@ namespace NorvoRo.Loadbank
         public static string CSVHeaderLine()
         {
             StringBuilder sb = new StringBuilder("");
-            // 1 timestamp column plus 11 values * 3 (Min/Max/Avg) = 34 columns, each followed by
+            // 1 timestamp column plus 17 values * 3 (Min/Max/Avg) = 52 columns, each followed by
             // Seperator, so the line ends with a separator.
             sb.AppendFormat("Timestamp{0}", Seperator);
             sb.AppendFormat("voltsAB Min{0}", Seperator);
@@ -210,6 +210,24 @@ namespace NorvoRo.Loadbank
             sb.AppendFormat("totalVAR Min{0}", Seperator);
             sb.AppendFormat("totalVAR Max{0}", Seperator);
             sb.AppendFormat("totalVAR Avg{0}", Seperator);
+            sb.AppendFormat("thdVA Min{0}", Seperator);
+            sb.AppendFormat("thdVA Max{0}", Seperator);
+            sb.AppendFormat("thdVA Avg{0}", Seperator);
+            sb.AppendFormat("thdVB Min{0}", Seperator);
+            sb.AppendFormat("thdVB Max{0}", Seperator);
+            sb.AppendFormat("thdVB Avg{0}", Seperator);
+            sb.AppendFormat("thdVC Min{0}", Seperator);
+            sb.AppendFormat("thdVC Max{0}", Seperator);
+            sb.AppendFormat("thdVC Avg{0}", Seperator);
+            sb.AppendFormat("thdIA Min{0}", Seperator);
+            sb.AppendFormat("thdIA Max{0}", Seperator);
+            sb.AppendFormat("thdIA Avg{0}", Seperator);
+            sb.AppendFormat("thdIB Min{0}", Seperator);
+            sb.AppendFormat("thdIB Max{0}", Seperator);
+            sb.AppendFormat("thdIB Avg{0}", Seperator);
+            sb.AppendFormat("thdIC Min{0}", Seperator);
+            sb.AppendFormat("thdIC Max{0}", Seperator);
+            sb.AppendFormat("thdIC Avg{0}", Seperator);
 
             return sb.ToString();
         }
@@ -337,6 +355,7 @@ namespace NorvoRo.Loadbank
                 }//eo while Valid
                 // ValidParse is TRUE as soon as the header fits, even if zero entries followed.
                 ValidParse = ValidParseEnum.TRUE;
+                retVal = idx;
             }            
             return retVal;
         }
