@@ -150,6 +150,10 @@ namespace NorvoRo.Tests {
 		public void StorageFormatsAndBadBlocks() {
 			// OriginalStorage keeps hundreds of watts: 12.345 kW -> 123 -> 12300 W.
 			Assert.Equal(12300, TapAndNameStorage.FromStandardDoubleTapKWSwitches("X", new[] { 12.345 }, new[] { 1.0 }).TheTaps[0].Values[0].W_Value);
+			// Other formats are kept in the original format too, which is how the type reads back.
+			TapAndNameStorage fl = TapAndNameStorage.FromStandardDoubleTapKWSwitches("F", new[] { 12.345 }, new[] { 1.0 }, ValueStorageFormatEnum.FloatStorage);
+			TapAndNameStorage flBack = TapAndNameStorage.FromArbitraryStorage(fl);
+			Assert.Equal(("F", 12300.0), (flBack.LoadbankModelName, flBack.TheTaps[0].Values[0].W_Value));
 			// 150 kW needs resolution 10 to fit a UInt16; 125 W is then stored as 12 -> 120 W.
 			TapAndNameStorage res = TapAndNameStorage.Create_ResolutionDoubleKWTapAndNameStorage("R", SupportedHWConfigs.Gateway_ECU_LBD100, double.NaN, 480, 60, new[] { 150.0, 0.125 }, 240, 60, new double[0]);
 			Assert.Equal(10, res.ResolutionMultiplier);

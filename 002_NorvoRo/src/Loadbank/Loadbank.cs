@@ -576,9 +576,9 @@ namespace NorvoRo.Loadbank
         }
         public static TapAndNameStorage FromDefinedDoubleTapKWSwitches(string strModelName, double V0, double F0, double[] aryTap0KW, double V1, double F1, double[] aryTap1KW, ValueStorageFormatEnum ValueFormat)
         {
-            TapAndNameStorage DoubleTapStorage = new DoubleTapAndNameStorage(strModelName, ValueFormat);
-            // Only TwoDigitStorage gets its own type. Any other format keeps
-            // DoubleTapAndNameStorage, whose type tag does not record the format.
+            TapAndNameStorage DoubleTapStorage = new DoubleTapAndNameStorage(strModelName, ValueStorageFormatEnum.OriginalStorage);
+            // Only TwoDigitStorage gets its own type. Any other format is stored in the original
+            // format of DoubleTapAndNameStorage, which is how its type tag is read back.
             if (ValueFormat == ValueStorageFormatEnum.TwoDigitStorage)
             {
                 DoubleTapStorage = new DoubleTapAndNameStorage_TwoDigit(strModelName, ValueFormat);
