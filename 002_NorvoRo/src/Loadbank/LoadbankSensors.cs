@@ -569,7 +569,7 @@ namespace NorvoRo.Loadbank
 		public NorvoRo.Loadbank.Extracted.ResultStatus EntryStatus { get { return (NorvoRo.Loadbank.Extracted.ResultStatus)this.retstat; } }
 
 		/// <summary>
-		/// Reads the status and the index, but always returns false and never sets ValidParse.
+		/// Reads the status and the index, and returns true and sets ValidParse when enough bytes are there.
 		/// </summary>
 		public bool TryParse(byte[] data, int StartingIDX)
 		{
@@ -584,7 +584,9 @@ namespace NorvoRo.Loadbank
 				this.retstat = BitConverter.ToInt32(data, read); read += 4;
 				this.idx = BitConverter.ToInt32(data, read); read += 4;
 
+				this.ValidParse = ValidParseEnum.TRUE;
 			}
+			retv = this.ValidParse == ValidParseEnum.TRUE;
 			return retv;
 		}
 	}
