@@ -212,7 +212,7 @@ namespace NorvoRo.Tests {
 		[Theory]
 		[InlineData(100, 105, 0.05, 0, true)]
 		[InlineData(100, 94.9, 0.05, 0, false)]
-		[InlineData(100, 106, 0.05, 10, false)] // the unit error does not widen the band
+		[InlineData(100, 106, 0.05, 10, true)]  // the unit error widens the band
 		[InlineData(0, 0, 0.05, 0, true)]
 		[InlineData(0, 0.01, 0.05, 0, false)]
 		public void CheckTestBand(double expected, double read, double perDec, double unit, bool pass) {

@@ -142,8 +142,8 @@ namespace NorvoRo.Loadbank
 		}
 
 		/// <summary>
-		/// The result comes only from the plain percent comparison below; the unit error does not
-		/// widen it, and the validation object's result is not used.
+		/// The result comes from the validation object, which widens the percent band by the unit
+		/// error; the plain percent comparison below also passes a reading.
 		/// </summary>
 		public static bool CheckTest(double ExpectedValue, double ReadValue, double Allowed_ErrorPerDec, double Allowed_UnitError)
 		{
@@ -156,10 +156,10 @@ namespace NorvoRo.Loadbank
 			oVal.RangeValueForErrorCalc = ExpectedValue;
 			bool b2 = oVal.ComputePassOrFail();
 
-			// A zero expected value allows no error, so only an exact reading passes.
+			// A zero expected value allows no percent error; only the unit error can widen it.
 			double dAllowedError = (double)((double)ExpectedValue * Allowed_ErrorPerDec );
 			double dActualError = (double)ReadValue - ExpectedValue;
-			bSuccess = Math.Abs(dActualError) <= Math.Abs(dAllowedError);
+			bSuccess = b2 || Math.Abs(dActualError) <= Math.Abs(dAllowedError);
 
 			return bSuccess;
 		}
