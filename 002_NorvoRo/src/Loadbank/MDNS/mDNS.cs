@@ -296,7 +296,7 @@ namespace NorvoRo.Loadbank.MDNS
             {
                 if (o.PreFlushSocket)
                 {
-                    byte[] Junk = new byte[1024];
+                    byte[] Junk = new byte[65535];
                     // Drops stale datagrams so replies from earlier queries are not mixed in.
                     while (s.Available > 0)
                     {
@@ -322,14 +322,25 @@ namespace NorvoRo.Loadbank.MDNS
                 {
                     EndPoint ep = new IPEndPoint(IPAddress.Any, 0);
 
-                    // mDNS payloads larger than 512 bytes are truncated here.
-                    byte[] buffRX = new byte[512];
+                    // Sized for the largest possible UDP datagram.
+                    byte[] buffRX = new byte[65535];
                     int lenRX = s.ReceiveFrom(buffRX, ref ep);
 
                     IPEndPoint epWhoFrom = ep as IPEndPoint;
 
                     DNSMessage aMESSAGE = new DNSMessage();
-                    aMESSAGE.Parse(buffRX, lenRX);
+                    try
+                    {
+                        aMESSAGE.Parse(buffRX, lenRX);
+                    }
+                    catch (IndexOutOfRangeException)
+                    {
+                        continue;
+                    }
+                    catch (ArgumentException)
+                    {
+                        continue;
+                    }
 
                     ReadWriteResponse rwr = new ReadWriteResponse() { WhoFrom = epWhoFrom.Address, Message = aMESSAGE };
 
