@@ -415,6 +415,10 @@ namespace NorvoRo.Loadbank
                 pt.L = L;
                 pt.SystemVolts = SystemVolts;
                 pt.Frequency = Frequency;
+                pt._W = 0;
+                pt._VAR = 0;
+                pt._VA = 0;
+                pt._LegAmps = 0;
                 // Power values are recomputed from the copied R, L, voltage and frequency rather
                 // than copied, so they match what the constructor would produce.
                 pt.ComputeIt(); 
