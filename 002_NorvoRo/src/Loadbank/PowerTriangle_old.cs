@@ -142,7 +142,7 @@ namespace NorvoRo.Loadbank {
                     // line-to-line VA/V/√3.
                     r.SystemAmps = newAmps;
                     // Keeps the original power factor angle; only magnitude changes with voltage.
-                    r.VAR = Math.Sin(pv.Theta) * r.VA;
+                    r.VAR = pv.VAR / pv.VA * r.VA;
                     r.W = Math.Cos(pv.Theta) * r.VA;
                 }
             }
