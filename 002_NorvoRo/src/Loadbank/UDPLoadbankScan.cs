@@ -101,7 +101,10 @@ namespace NorvoRo.Loadbank
         /// </summary>
         public static void ClearFoundLoadbanks()
         {
-            aryFoundLoadbankIPs.Clear();
+            lock (aryFoundLoadbankIPs)
+            {
+                aryFoundLoadbankIPs.Clear();
+            }
         }
 
 		public static int NewLoadbanksFoundCount
@@ -182,6 +185,19 @@ namespace NorvoRo.Loadbank
             {
                 // Errors, including the one raised when the socket is closed, are swallowed here.
                 int n = ex.Message.Length;
+
+                // Keep listening unless the socket has been closed.
+                UdpClient client = udpLB;
+                if (client != null && !(ex is ObjectDisposedException))
+                {
+                    try
+                    {
+                        client.BeginReceive(udpLB_recv, null);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
             }
         }
         private static void ReportLoadbank(IPAddress ip, byte[] data)
@@ -196,6 +212,7 @@ namespace NorvoRo.Loadbank
 				Extracted.EventSync.SyncEvent(context, FoundLoadbank, objSender, new UDPLoadbankScan.UDPLoadbankEventArgs(ip, data));
 
 				// Print once upon creation of this object
+				lock (aryFoundLoadbankIPs)
 				if (!aryFoundLoadbankIPs.Contains(ip))
                 {
                     aryFoundLoadbankIPs.Add(ip);
