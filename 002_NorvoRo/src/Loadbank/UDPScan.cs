@@ -159,8 +159,11 @@ namespace NorvoRo.Loadbank
 
       public static void ClearFoundLoadbanks()
       {
-         aryFoundLoadbankIPs.Clear();
-         aryFoundSigmaGatewayIPs.Clear();
+         lock (aryFoundLoadbankIPs)
+         {
+            aryFoundLoadbankIPs.Clear();
+            aryFoundSigmaGatewayIPs.Clear();
+         }
       }
 
       public static int NewTemperatureDevicesFoundCount
@@ -170,7 +173,10 @@ namespace NorvoRo.Loadbank
 
       public static void ClearFoundTemperatureDevices()
       {
-         aryFoundTemperatureDevices.Clear();
+         lock (aryFoundTemperatureDevices)
+         {
+            aryFoundTemperatureDevices.Clear();
+         }
       }
 
 
@@ -183,8 +189,11 @@ namespace NorvoRo.Loadbank
             ClearFoundTemperatureDevices();
          }
 
-         aryBroadcastNAPs.Clear();
-         aryBroadcastNAPs.AddRange(aryIPsToBroadcast);
+         lock (aryBroadcastNAPs)
+         {
+            aryBroadcastNAPs.Clear();
+            aryBroadcastNAPs.AddRange(aryIPsToBroadcast);
+         }
 
          aryIgnoreTheseIPs.Clear();
          aryIgnoreTheseIPs.AddRange(aryIPsToIgnore);
@@ -199,11 +208,22 @@ namespace NorvoRo.Loadbank
          object sender = null;
 
          List<UDPLoadbankEventArgs> ary = new List<UDPLoadbankEventArgs>();
-         List<IPAddress>            aryKeys = new List<IPAddress>(aryFoundLoadbankIPs.Keys);
+         List<IPAddress>            aryKeys;
+         lock (aryFoundLoadbankIPs)
+         {
+            aryKeys = new List<IPAddress>(aryFoundLoadbankIPs.Keys);
+         }
 
          foreach (IPAddress ip in aryKeys)
          {
-            UDPLoadbankEventArgs v = aryFoundLoadbankIPs[ip];
+            UDPLoadbankEventArgs v;
+            lock (aryFoundLoadbankIPs)
+            {
+               if (!aryFoundLoadbankIPs.TryGetValue(ip, out v))
+               {
+                  continue;
+               }
+            }
             ary.Add(v);
 
             context.SyncEvent(FoundLoadbank, sender, v);
@@ -218,11 +238,22 @@ namespace NorvoRo.Loadbank
          object sender = null;
 
          List<UDPTDBeaconEventArgs> ary = new List<UDPTDBeaconEventArgs>();
-         List<IPAddress>            aryKeys = new List<IPAddress>(aryFoundTemperatureDevices.Keys);
+         List<IPAddress>            aryKeys;
+         lock (aryFoundTemperatureDevices)
+         {
+            aryKeys = new List<IPAddress>(aryFoundTemperatureDevices.Keys);
+         }
 
          foreach (IPAddress ip in aryKeys)
          {
-            UDPTDBeaconEventArgs v = aryFoundTemperatureDevices[ip];
+            UDPTDBeaconEventArgs v;
+            lock (aryFoundTemperatureDevices)
+            {
+               if (!aryFoundTemperatureDevices.TryGetValue(ip, out v))
+               {
+                  continue;
+               }
+            }
             ary.Add(v);
 
             context.SyncEvent(THBeacon, sender, v);
@@ -356,6 +387,7 @@ namespace NorvoRo.Loadbank
          if (!bFound)
          {
             bool okForThisNetwork = false;
+            lock (aryBroadcastNAPs)
             foreach (NetworkAndIP nap in aryBroadcastNAPs)
             {
                if (nap.IsInSameSubnet(Key))
@@ -383,6 +415,7 @@ namespace NorvoRo.Loadbank
 
                   context.SyncEvent(FoundLoadbank, sender, v);
 
+                  lock (aryFoundLoadbankIPs)
                   if (aryFoundLoadbankIPs.ContainsKey(Key))
                   {
                      aryFoundLoadbankIPs[Key] = v;
@@ -412,6 +445,7 @@ namespace NorvoRo.Loadbank
          bool bFound = false;
          bool OkGoBuddy = true;
 
+            lock (aryBroadcastNAPs)
             foreach (NetworkAndIP nap in aryBroadcastNAPs)
             {
                if (nap.IsInSameSubnet(IP))
@@ -426,6 +460,7 @@ namespace NorvoRo.Loadbank
 
                context.SyncEvent(THBeacon, sender, v);
 
+               lock (aryFoundTemperatureDevices)
                if (aryFoundTemperatureDevices.ContainsKey(IP))
                {
                   aryFoundTemperatureDevices[IP] = v;
@@ -487,6 +522,7 @@ namespace NorvoRo.Loadbank
 
                   context.SyncEvent(SigmaGatewayMDNS, sender, v);
 
+                  lock (aryFoundLoadbankIPs)
                   if (aryFoundSigmaGatewayIPs.ContainsKey(Key))
                   {
                      aryFoundSigmaGatewayIPs[Key] = v;
@@ -634,6 +670,7 @@ namespace NorvoRo.Loadbank
 
                   aryBroadcasts.Clear();
 
+                  lock (aryBroadcastNAPs)
                   foreach (NetworkAndIP nap in aryBroadcastNAPs)
                   {
                      aryCheckList.Add(nap.ip);
