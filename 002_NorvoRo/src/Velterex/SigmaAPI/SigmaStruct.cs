@@ -608,25 +608,25 @@ namespace Velterex.SigmaAPI
 
             rv.AddRange(bI16(TotalPowerFactor, 100.0d));
             rv.AddRange(bUI16(Frequency, 100.0d));
-            rv.AddRange(bI32(TotalWatts, 10.0d));
-            rv.AddRange(bI32(TotalVAR, 10.0d));
-            rv.AddRange(bI32(TotalVA, 10.0d));
+            rv.AddRange(bI32(TotalWatts, 0.1d));
+            rv.AddRange(bI32(TotalVAR, 0.1d));
+            rv.AddRange(bI32(TotalVA, 0.1d));
 
-            rv.AddRange(bUI32(AppliedWatts, 10.0d));
-            rv.AddRange(bUI32(AppliedVARl, 10.0d));
-            rv.AddRange(bUI32(AppliedVARc, 10.0d));
+            rv.AddRange(bUI32(AppliedWatts, 0.1d));
+            rv.AddRange(bUI32(AppliedVARl, 0.1d));
+            rv.AddRange(bUI32(AppliedVARc, 0.1d));
 
-            rv.AddRange(bUI32(RequestedWatts, 10.0d));
-            rv.AddRange(bUI32(RequestedVARl, 10.0d));
-            rv.AddRange(bUI32(RequestedVARc, 10.0d));
+            rv.AddRange(bUI32(RequestedWatts, 0.1d));
+            rv.AddRange(bUI32(RequestedVARl, 0.1d));
+            rv.AddRange(bUI32(RequestedVARc, 0.1d));
 
-            rv.AddRange(bUI32(AvailableWatts, 10.0d));
-            rv.AddRange(bUI32(AvailableVARl, 10.0d));
-            rv.AddRange(bUI32(AvailableVARc, 10.0d));
+            rv.AddRange(bUI32(AvailableWatts, 0.1d));
+            rv.AddRange(bUI32(AvailableVARl, 0.1d));
+            rv.AddRange(bUI32(AvailableVARc, 0.1d));
 
-            rv.AddRange(bUI32(MinimumStepWatts, 10.0d));
-            rv.AddRange(bUI32(MinimumStepVARl, 10.0d));
-            rv.AddRange(bUI32(MinimumStepVARc, 10.0d));
+            rv.AddRange(bUI32(MinimumStepWatts, 0.1d));
+            rv.AddRange(bUI32(MinimumStepVARl, 0.1d));
+            rv.AddRange(bUI32(MinimumStepVARc, 0.1d));
 
             // UniqueID48 is written as it stands, so it must hold exactly 6 bytes to keep the
             // later fields in place.
