@@ -211,9 +211,9 @@ namespace Velterex.SigmaAPI{
         /// <param name="data">Bytes read from devices</param>
         public void ParseBytes(byte[] data, int StartingIDX)
         {
+            // Reset first, as in SigmaSensors, so any return without a full parse reports failure.
+            ValidParse = ValidParseEnum.FALSE;
             int curr = StartingIDX;
-            // Unlike SigmaSensors, ValidParse is not reset here, so a failed parse after a good
-            // one still reports TRUE with the old flag values.
             if (data != null && (data.Length - StartingIDX) >= ExpectedBytes)
             {
                 LoadAcceptReject = abaseModbus.ToUI16(data, curr); curr += 2;
