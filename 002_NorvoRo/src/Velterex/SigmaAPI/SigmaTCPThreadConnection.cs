@@ -1762,11 +1762,12 @@ namespace Velterex.SigmaAPI
 		{
 			DateTime dtStamp = DateTime.Now;
 			bool vb = false;
+			Socket sock = null;
 			try
 			{
 				ushort tid = 0;
 
-				Socket sock = err.CreateSocket(2500, false); //nonblocking
+				sock = err.CreateSocket(2500, false); //nonblocking
 
 				if (vb)
 					Console.WriteLine(DateTime.Now.ToString() + " ::: [" + rto.ip?.ToString() + "] IsolatedTestForSigmaGateway().TimeoutConnectWithErrorCode()");
@@ -1794,14 +1795,15 @@ namespace Velterex.SigmaAPI
 						if (vb) Console.WriteLine(DateTime.Now.ToString() + " ::: [" + rto.ip?.ToString() + "] IsolatedTestForSigmaGateway().GetSigmaLBInfo() => " + okCheckLBInfo);
 					}
 				}
-				// The socket is closed only on the normal path. An exception skips this line and
-				// leaves it for the runtime to collect.
+				// The socket is closed here on the normal path. An exception skips this line and
+				// the socket is closed in the catch below.
 				DisconnectSocket(sock, rto.ip);
 
 			}
 			catch (Exception e)
 			{
 				rto.AnyException = e;
+				DisconnectSocket(sock, rto.ip);
 			}
 			rto.tsTaken = DateTime.Now - dtStamp;
 		}
