@@ -12,7 +12,7 @@ namespace Velterex.SigmaAPI
 	public class SigmaVersion:baseSigmaStruct
 	{
 		public double GatewaySoftwareVersion = 0.0;
-		public System.Version vGatewaySoftwareVersion { get { return new Version(GatewaySoftwareVersion.ToString()); } }
+		public System.Version vGatewaySoftwareVersion { get { return new Version(GatewaySoftwareVersion.ToString("0.0#", System.Globalization.CultureInfo.InvariantCulture)); } }
 		public UInt16 ModbusMapVersion = 0;
 		public UInt16 r3 = 0;
 		public UInt16 r4 = 0;
@@ -58,7 +58,7 @@ namespace Velterex.SigmaAPI
         }
         public byte[] ToBytes() {
 			List<byte> retVal = new List<byte>();
-            retVal.AddRange(abaseModbus.U16ToBytes((ushort)(GatewaySoftwareVersion*100)));
+            retVal.AddRange(abaseModbus.U16ToBytes((ushort)Math.Round(GatewaySoftwareVersion*100)));
             
             retVal.AddRange(abaseModbus.U16ToBytes(ModbusMapVersion));
 			retVal.AddRange(abaseModbus.U16ToBytes(r3));
