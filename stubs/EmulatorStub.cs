@@ -1,7 +1,7 @@
 // Stands in for a loadbank emulator waiting for firmware: it listens on UDP 9 for the magic packet
 // (6 x 0xAA, then its MAC 4 times), then sends a BOOTP request (sname "stellaris" or "tiva") from port 68
 // to port 67 until a reply with its XID comes back, reads the reply's file from the reply's TFTP server
-// (RRQ to 69) and ACKs each 512-byte block; a block under 512 bytes ends the file (GAPS.md G).
+// (RRQ to 69) and ACKs each 512-byte block; a block under 512 bytes ends the file.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stands in for a loadbank's network-search responder (UDP 5770): a search [u32 100][u32 0] is answered
-// to the asker with [u32 101][u32 20][i32 model][16-byte serial] (GAPS.md G). Not the TCP 5767 side.
+// to the asker with [u32 101][u32 20][i32 model][16-byte serial]. Not the TCP 5767 side.
 using System;
 using System.Net;
 using System.Net.Sockets;

@@ -1,7 +1,7 @@
 // Stands in for a temperature device: on TCP 6606 it answers cmd 20000 (get) with [32-byte version text]
 // [u32 probe id][u32 beacon interval s] and cmd 20002 (set: [u32 probe id][u32 interval]) with an i32
 // status (0 = OK), replies carrying cmd+1 (MsgSys32 framing). It keeps the settings and sends a UDP beacon
-// [u32 200][u32 8][u32 probe][f32 degC] to port 5770 at start and every interval (GAPS.md G).
+// [u32 200][u32 8][u32 probe][f32 degC] to port 5770 at start and every interval.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -53,7 +53,7 @@ namespace NorvoRo.Tests {
 		}
 
 		[Fact]
-		public void Job1_ConnectsAndPolls() {
+		public void ConnectsAndPolls() {
 			using (var stub = Stub(s => { s.Serial = "LB-1234"; s.Volts = 480f; }))
 			{
 				var lb = Connect(stub);
@@ -80,7 +80,7 @@ namespace NorvoRo.Tests {
 		static bool Is(object replyCmd, uint cmd) { return (uint)(lbCMDS)replyCmd == cmd; }
 
 		[Fact]
-		public void Job2_SetsLoadAndIO() {
+		public void SetsLoadAndIO() {
 			using (var stub = Stub())
 			{
 				var lb = Connect(stub);
@@ -104,7 +104,7 @@ namespace NorvoRo.Tests {
 		}
 
 		[Fact]
-		public void Job3_WritesSettings() {
+		public void WritesSettings() {
 			using (var stub = Stub())
 			{
 				var lb = Connect(stub);
@@ -148,7 +148,7 @@ namespace NorvoRo.Tests {
 		}
 
 		[Fact]
-		public void Job4_BoardInformationAndMaintenance() {
+		public void BoardInformationAndMaintenance() {
 			using (var stub = Stub(s => { s.BoardTemperatureF = 101.5f; s.PalVersion = 9; s.BootloaderVersion = "BL 4.5.6"; s.DirectInputs = 0x1234; }))
 			{
 				var lb = Connect(stub, async: false);
@@ -195,7 +195,7 @@ namespace NorvoRo.Tests {
 		static uint Unix(int y, int m, int d) { return ByteManip.ConvertFromNET(new DateTime(y, m, d, 12, 0, 0))[0]; }
 
 		[Fact]
-		public void Job5_ReadsAndClearsLogsOverASecondSocket() {
+		public void ReadsAndClearsLogsOverASecondSocket() {
 			using (var stub = Stub())
 			{
 				for (int i = 0; i < 6; i++) {
@@ -237,7 +237,7 @@ namespace NorvoRo.Tests {
 		}
 
 		[Fact]
-		public void Job6_FlashesFirmware() {
+		public void FlashesFirmware() {
 			using (var stub = Stub())
 			{
 				stub.Flash[0x4200] = 0x11;
@@ -259,7 +259,7 @@ namespace NorvoRo.Tests {
 		}
 
 		[Fact]
-		public void Job7_EmulatorCommands() {
+		public void EmulatorCommands() {
 			using (var stub = Stub(s => { s.BoardGeneration = (uint)BoardRevision.EMU; s.Version = "3.0.2.0"; s.WriteFailCount = 4; s.ReadFailCount = 2; }))
 			{
 				var lb = Connect(stub);
@@ -287,7 +287,7 @@ namespace NorvoRo.Tests {
 		}
 
 		[Fact]
-		public void Job8_IsolatedCallsOnPort5767() {
+		public void IsolatedCallsOnPort5767() {
 			using (var stub = new LoadbankStub() { Serial = "ISO-5767" }.Start())
 			{
 				LoadbankModelData lmd = LoadbankTCPThreadConnection.IsolatedGetLoadbankModelData(IPAddress.Loopback, out int err);
@@ -301,7 +301,7 @@ namespace NorvoRo.Tests {
 		}
 
 		[Fact]
-		public void Job9_NoticesLossReconnectsAndStops() {
+		public void NoticesLossReconnectsAndStops() {
 			using (var stub = Stub())
 			{
 				var lb = Connect(stub);
@@ -325,7 +325,7 @@ namespace NorvoRo.Tests {
 		}
 
 		[Fact]
-		public void Job9_NoDeviceGivesFailureStatuses() {
+		public void NoDeviceGivesFailureStatuses() {
 			var lb = Connect(null, async: false, port: 15766);
 			try {
 				Assert.False(lb.SocketConnected);
