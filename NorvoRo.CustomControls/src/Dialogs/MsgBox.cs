@@ -14,7 +14,7 @@ namespace NorvoRo.Dialogs
         private static Point One1 = new Point(340, yBar);
         /// <summary>
         /// Pixel positions for 100-wide controls on the bottom bar, picked by FixedAlignBottomBits
-        /// from how many controls are in use. Two1/Two2 equal what _DyanmicAlignBottomBits gives
+        /// from how many controls are in use. Two1/Two2 equal what _DynamicAlignBottomBits gives
         /// for two controls on a 750-wide form (250-50=200, 500-50=450).
         /// </summary>
         private static Point Two1 = new Point(200, yBar), Two2 = new Point(450, yBar);
@@ -249,7 +249,7 @@ namespace NorvoRo.Dialogs
         /// control on a split, keeping its Y. At width 750 with three 100-wide controls: 137, 325,
         /// 512.
         /// </summary>
-        private void _DyanmicAlignBottomBits()
+        private void _DynamicAlignBottomBits()
         {
             double dWidth = this.Width;
 
