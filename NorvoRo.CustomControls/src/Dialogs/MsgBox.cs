@@ -261,8 +261,8 @@ namespace NorvoRo.Dialogs
                 // align btOK in the middle
                 Control ctrlOK = this.btOK;
 
-                double dCenter = ctrlOK.Width;
-                int newX = (int)Math.Floor(dWidth / 2.0 - dCenter / 2.0);
+                double dControlWidth = ctrlOK.Width;
+                int newX = (int)Math.Floor(dWidth / 2.0 - dControlWidth / 2.0);
                 Point newLocation = new Point(newX, ctrlOK.Location.Y);
                 ctrlOK.Location = newLocation;
             }
@@ -272,12 +272,12 @@ namespace NorvoRo.Dialogs
                 Control ctrlOK = this.btOK;
                 Control ctrlCancel = this.btCancel;
 
-                double dCenter = ctrlOK.Width;
-                int newX = (int)Math.Floor(dWidth / 3.0 - dCenter / 2.0);
+                double dControlWidth = ctrlOK.Width;
+                int newX = (int)Math.Floor(dWidth / 3.0 - dControlWidth / 2.0);
                 Point newLocationOK = new Point(newX, ctrlOK.Location.Y);
 
-                dCenter = ctrlCancel.Width;
-                newX = (int)Math.Floor(dWidth / 3.0 * 2.0 - dCenter / 2.0);
+                dControlWidth = ctrlCancel.Width;
+                newX = (int)Math.Floor(dWidth / 3.0 * 2.0 - dControlWidth / 2.0);
                 Point newLocationCancel = new Point(newX, ctrlCancel.Location.Y);
 
                 ctrlOK.Location = newLocationOK;
@@ -288,12 +288,12 @@ namespace NorvoRo.Dialogs
                 Control ctrlIcon = this.pbIcon;
                 Control ctrlOK = this.btOK;
 
-                double dCenter = ctrlIcon.Width;
-                int newX = (int)Math.Floor(dWidth / 3.0 - dCenter / 2.0);
+                double dControlWidth = ctrlIcon.Width;
+                int newX = (int)Math.Floor(dWidth / 3.0 - dControlWidth / 2.0);
                 Point newLocationIcon = new Point(newX, ctrlIcon.Location.Y);
 
-                dCenter = ctrlOK.Width;
-                newX = (int)Math.Floor(dWidth / 3.0 * 2.0 - dCenter / 2.0);
+                dControlWidth = ctrlOK.Width;
+                newX = (int)Math.Floor(dWidth / 3.0 * 2.0 - dControlWidth / 2.0);
                 Point newLocationOK = new Point(newX, ctrlOK.Location.Y);
 
                 ctrlIcon.Location = newLocationIcon;
@@ -305,16 +305,16 @@ namespace NorvoRo.Dialogs
                 Control ctrlOK = this.btOK;
                 Control ctrlCancel = this.btCancel;
 
-                double dCenter = ctrlIcon.Width;
-                int newX = (int)Math.Floor(dWidth / 4.0 - dCenter / 2.0);
+                double dControlWidth = ctrlIcon.Width;
+                int newX = (int)Math.Floor(dWidth / 4.0 - dControlWidth / 2.0);
                 Point newLocationIcon = new Point(newX, ctrlIcon.Location.Y);
 
-                dCenter = ctrlOK.Width;
-                newX = (int)Math.Floor(dWidth / 4.0 * 2.0 - dCenter / 2.0);
+                dControlWidth = ctrlOK.Width;
+                newX = (int)Math.Floor(dWidth / 4.0 * 2.0 - dControlWidth / 2.0);
                 Point newLocationOK = new Point(newX, ctrlOK.Location.Y);
 
-                dCenter = ctrlCancel.Width;
-                newX = (int)Math.Floor(dWidth / 4.0 * 3.0 - dCenter / 2.0);
+                dControlWidth = ctrlCancel.Width;
+                newX = (int)Math.Floor(dWidth / 4.0 * 3.0 - dControlWidth / 2.0);
                 Point newLocationCancel = new Point(newX, ctrlCancel.Location.Y);
 
                 ctrlIcon.Location = newLocationIcon;
