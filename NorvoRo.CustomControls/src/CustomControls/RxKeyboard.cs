@@ -664,21 +664,21 @@ namespace NorvoRo.CustomControls
 
                 // only support for A-Z, 0-9
                 bool IsLetter = (e.KeyCode >= Keys.A && e.KeyCode <= Keys.Z);
-                bool IsAbove9 = (e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9);
-                bool IsBelow9 = (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9);
-                bool IsTilde = (!bShift && (e.KeyCode == Keys.Decimal || e.KeyCode == Keys.OemPeriod));
+                bool IsTopRowDigit = (e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9);
+                bool IsNumPadDigit = (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9);
+                bool IsDecimalPoint = (!bShift && (e.KeyCode == Keys.Decimal || e.KeyCode == Keys.OemPeriod));
                 bool IsSpace = (e.KeyCode == Keys.Space);
                 // Numpad minus is always a dash. The main-row minus key is a dash without Shift
                 // and an underbar with it.
                 bool IsDash = (e.KeyCode == Keys.Subtract || (!bShift && e.KeyCode == Keys.OemMinus));
                 bool IsUnderbar = (bShift && e.KeyCode == Keys.OemMinus);
-                bool IsSymbol = ((bShift && IsAbove9) || e.KeyCode == Keys.Oemtilde || (e.KeyCode == Keys.Oemplus));
+                bool IsSymbol = ((bShift && IsTopRowDigit) || e.KeyCode == Keys.Oemtilde || (e.KeyCode == Keys.Oemplus));
 
                 // Keycodes are only An Int32
                 int keyCodeValue = (int)e.KeyCode;
                 // NumPad0-9 sit 48 above the ASCII digits in Keys. Example: NumPad7 is 103, and
                 // 103 - 48 = 55, which is '7'.
-                if (IsBelow9) {
+                if (IsNumPadDigit) {
                     keyCodeValue = keyCodeValue - 48;
                 }
                 char txtValue = System.Convert.ToChar(keyCodeValue);
@@ -696,11 +696,11 @@ namespace NorvoRo.CustomControls
 
                 if (AllowLetters && IsLetter) {
                     ReceivedChar = txtValue;
-                } else if (AllowNumbers && (!bShift && (IsAbove9 || IsBelow9))) {
+                } else if (AllowNumbers && (!bShift && (IsTopRowDigit || IsNumPadDigit))) {
                     ReceivedChar = txtValue;
                 } else if (AllowExtraSymbols && IsSymbol) {
                     ReceivedChar = txtValue;
-                } else if (AllowDecimal && IsTilde) {
+                } else if (AllowDecimal && IsDecimalPoint) {
                     ReceivedChar = '.';
                 } else if (AllowDash && IsDash) {
                     ReceivedChar = '-';
