@@ -496,7 +496,7 @@ namespace NorvoRo.CustomControls
                 }
             }
 
-            KeyPressEventArgs pressevtargs = new KeyPressEventArgs((char)key);
+            KeyPressEventArgs pressevtargs = new KeyPressEventArgs(key);
             KeyEventArgs keyevtargs = new KeyEventArgs((Keys)key);
 
             // Only physical-keyboard strokes close the keypad. SendAStroke passes FromKeyboard
