@@ -243,8 +243,7 @@ namespace NorvoRo.CustomControls
             }
 
             // Set this controls location
-            Point NewLoc = new Point(LocationX, LocationY);
-            this.Location = NewLoc;
+            this.Location = new Point(LocationX, LocationY);
 
             this.PostAlignCommon();
         }
@@ -318,8 +317,7 @@ namespace NorvoRo.CustomControls
             this.Anchor = AlignTo.Anchor;
 
             // Set this controls location
-            Point NewLoc = new Point(AlignTo.Location.X + ShiftX, AlignTo.Location.Y + ShiftY);
-            this.Location = NewLoc;
+            this.Location = new Point(AlignTo.Location.X + ShiftX, AlignTo.Location.Y + ShiftY);
 
             this.PostAlignCommon();
         }
@@ -434,9 +432,7 @@ namespace NorvoRo.CustomControls
                     if (_tbForUse.Text.Length > 0) {
                         // This removes the last char of a string, accounting for \r\n
                         int RemoveNumber = _tbForUse.Text.EndsWith("" + '\r' + '\n') ? 2 : 1;
-                        string NewString = _tbForUse.Text.Remove(_tbForUse.Text.Length - RemoveNumber);
-
-                        _tbForUse.Text = NewString;
+                        _tbForUse.Text = _tbForUse.Text.Remove(_tbForUse.Text.Length - RemoveNumber);
                     }
                 } else if (AllowLetters && IsLetter) {
                     bNormalInput = true;
@@ -561,8 +557,7 @@ namespace NorvoRo.CustomControls
                     break;
                 }
 
-                var l = curr.Location;
-                point.Offset(l);
+                point.Offset(curr.Location);
 
                 p1 = curr;
             }
