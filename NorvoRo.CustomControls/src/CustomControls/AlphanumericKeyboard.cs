@@ -73,10 +73,9 @@ namespace NorvoRo.CustomControls
             if (b != null)
                 if (b.Text.Length > 0)
                 {
-                    string ss = b.Text;
                     // Only the first character of the label is sent. A button with an empty label
                     // sends nothing.
-                    _SendStroke(ss[0], false);
+                    _SendStroke(b.Text[0], false);
                 }
 
         }

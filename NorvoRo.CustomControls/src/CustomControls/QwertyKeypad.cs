@@ -129,8 +129,7 @@ namespace NorvoRo.CustomControls
                 {
                     // The caption is the character sent, so the caps state reaches the text field
                     // only through the button text. A blank caption sends nothing.
-                    char btText = bt.Text[0];
-                    _SendStroke(btText, false);
+                    _SendStroke(bt.Text[0], false);
                 }
             }
         }

@@ -129,8 +129,7 @@ namespace NorvoRo.CustomControls
             // it sends.
             if (b != null && b.Text.Length > 0)
             {
-                char c = b.Text[0];
-                _SendStroke(c, false);
+                _SendStroke(b.Text[0], false);
             }
         }
         private void btClose2_Click(object sender, EventArgs e)
