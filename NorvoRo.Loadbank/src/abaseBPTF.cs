@@ -38,7 +38,7 @@ namespace NorvoRo
             UInt32 ui1 = (UInt32)data[idx+1];
             UInt32 ui2 = (UInt32)data[idx+2];
             UInt32 ui3 = (UInt32)data[idx+3];
-            retVal = (UInt32)((ui0<<24)+(ui1<<16)+(ui2<<8)+ui3);
+            retVal = (ui0<<24)+(ui1<<16)+(ui2<<8)+ui3;
             return retVal;
         }
         public static byte[] IPg(IPAddress ip)

@@ -50,7 +50,7 @@ namespace NorvoRo.TFTP
             {
                 DataBlockNumber = gUI16(data, idx);
                 idx += 2;
-                int retval = (int)validbytes - idx;
+                int retval = validbytes - idx;
                 DataBuffer = new byte[retval];
                 Array.Copy(data, idx, DataBuffer, 0, DataBuffer.Length);
             }

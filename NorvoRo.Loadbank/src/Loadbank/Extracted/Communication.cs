@@ -380,7 +380,7 @@ namespace NorvoRo.Loadbank.Extracted
         public static int SetKeepAlives(Socket s, bool UseKeepAliaves, uint msIdleTimeBeforeFirstKeepAlive, uint msIntervalTimeBetweenKeepAlives)
         {
             tcp_keepalive kaSettings = new tcp_keepalive();
-            kaSettings.onoff = (uint)Convert.ToUInt32(UseKeepAliaves);         //Turn keep-alive on
+            kaSettings.onoff = Convert.ToUInt32(UseKeepAliaves);         //Turn keep-alive on
             kaSettings.keepalivetime = msIdleTimeBeforeFirstKeepAlive;         //Amount in ms of idle time before first keep-alive is sent
             kaSettings.keepaliveinterval = msIntervalTimeBetweenKeepAlives;    //Time in ms between keep-alive packets
 
