@@ -20,8 +20,7 @@ namespace NorvoRo
             byte[] ipb = new byte[4];
             Array.Copy(data, idx, ipb, 0, 4);
             ipb.Reverse();
-            IPAddress ip = new IPAddress(ipb);
-            return ip;
+            return new IPAddress(ipb);
         }
         public static UInt16 gUI16(byte[] data, int idx)
         {
@@ -43,8 +42,7 @@ namespace NorvoRo
         }
         public static byte[] IPg(IPAddress ip)
         {
-            byte[] retVal = ip.GetAddressBytes();
-            return retVal;
+            return ip.GetAddressBytes();
         }
         public static byte[] UI16g(UInt16 Val)
         {

@@ -31,10 +31,8 @@ namespace NorvoRo.TFTP
             idx += 2;
             if (OpCode == TFTPOpCodeEnum.RRQ)
             {
-                int i0 = GetS(data, idx, out strFilename);
-                idx += i0;
-                int i1 = GetS(data, idx, out strTransferType);
-                idx += i1;
+                idx += GetS(data, idx, out strFilename);
+                idx += GetS(data, idx, out strTransferType);
             }
             else if (OpCode == TFTPOpCodeEnum.ERROR)
             {
@@ -50,8 +48,7 @@ namespace NorvoRo.TFTP
             {
                 DataBlockNumber = gUI16(data, idx);
                 idx += 2;
-                int retval = validbytes - idx;
-                DataBuffer = new byte[retval];
+                DataBuffer = new byte[validbytes - idx];
                 Array.Copy(data, idx, DataBuffer, 0, DataBuffer.Length);
             }
         }

@@ -24,9 +24,7 @@ namespace NorvoRo.Loadbank.Extracted
             Double TmpCount = Count + 1;
 
             // Example: average 4 over 3 samples plus 8 gives (4*3+8)/4 = 5.
-            Double calc = (this._Avg * Count + newNum) / TmpCount;
-
-            _Avg = calc;
+            _Avg = (this._Avg * Count + newNum) / TmpCount;
             Count = TmpCount;
         }
     }

@@ -242,8 +242,7 @@ namespace NorvoRo.Loadbank.Extracted
                     if (elapsed >= timeout)
                         break;
 
-                    int dms = (int)Math.Ceiling(Duration.TotalMilliseconds);
-                    leftTimeout -= dms;
+                    leftTimeout -= (int)Math.Ceiling(Duration.TotalMilliseconds);
 
                     if (leftTimeout < 1)
                         break;
@@ -388,9 +387,7 @@ namespace NorvoRo.Loadbank.Extracted
             s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
             byte[] keepAlive = ByteManip.GetBytesFromStructure(kaSettings);
 
-            int result = s.IOControl(IOControlCode.KeepAliveValues, keepAlive, null);
-
-            return result;
+            return s.IOControl(IOControlCode.KeepAliveValues, keepAlive, null);
         }
 
         /// <summary>

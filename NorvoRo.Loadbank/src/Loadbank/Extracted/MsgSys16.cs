@@ -72,8 +72,7 @@ namespace NorvoRo.Loadbank.Extracted
             {
                 Thread.Sleep(msSleepTime);
             }
-            Byte[] inputData = ReadMessage(s);
-            return inputData;
+            return ReadMessage(s);
         }
 
         public static Byte[] ReadMessage(Socket s)
@@ -118,8 +117,7 @@ namespace NorvoRo.Loadbank.Extracted
         public static int WriteDiscrete(Socket s, Byte[] msg)
         {
             TimeSpan tOut = new TimeSpan(0, 0, 0, 3, 0);
-            int sendBytes = Communication.SendExact(s, msg, tOut);
-            return sendBytes;
+            return Communication.SendExact(s, msg, tOut);
         }
 
         public static int WriteMessage(Socket s, UInt16 CMD, Byte[] data)
