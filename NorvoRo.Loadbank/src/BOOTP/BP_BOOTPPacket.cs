@@ -162,9 +162,9 @@ namespace NorvoRo.BOOTP
 				HType = (HardwareTypeEnum)data[idx]; idx++;
 				ui8HLen = data[idx]; idx++;
 				ui8Hops = data[idx]; idx++;
-				ui32XID = gUI32(data, idx); idx += 4;
-				ui16Secs = gUI16(data, idx); idx += 2;
-				ui16Flags = gUI16(data, idx); idx += 2;
+				ui32XID = gUI32(data, idx); idx += szUInt32;
+				ui16Secs = gUI16(data, idx); idx += szUInt16;
+				ui16Flags = gUI16(data, idx); idx += szUInt16;
 				ClientIP = gIP(data, idx); idx += 4;
 				ClientIPBootP = gIP(data, idx); idx += 4;
 				TFTPServer = gIP(data, idx); idx += 4;
@@ -174,7 +174,7 @@ namespace NorvoRo.BOOTP
 				pcSName = ByteManip.ByteArrayToChoppedString(data, idx, szSName); idx += szSName;
 				pcFile = ByteManip.ByteArrayToChoppedString(data, idx, szFile); idx += szFile;
 				// Only 64 vendor bytes are read, so options beyond offset 300 are ignored.
-				for (int i = 0; i < 64; i++)
+				for (int i = 0; i < szVend; i++)
 				{ pui8Vend[i] = data[idx]; idx++; }
 			}
 		}

@@ -28,7 +28,7 @@ namespace NorvoRo.TFTP
         {
             int idx = startIDX;
             _OpCode = gUI16(data, idx);
-            idx += 2;
+            idx += szUInt16;
             if (OpCode == TFTPOpCodeEnum.RRQ)
             {
                 idx += GetS(data, idx, out strFilename);
@@ -37,17 +37,17 @@ namespace NorvoRo.TFTP
             else if (OpCode == TFTPOpCodeEnum.ERROR)
             {
                 SomeErrorValue = gUI16(data, idx);
-                idx += 2;
+                idx += szUInt16;
             }
             else if (OpCode == TFTPOpCodeEnum.ACK)
             {
                 ACKBlockNumber = gUI16(data, idx);
-                idx += 2;
+                idx += szUInt16;
             }
             else if (OpCode == TFTPOpCodeEnum.DATA)
             {
                 DataBlockNumber = gUI16(data, idx);
-                idx += 2;
+                idx += szUInt16;
                 DataBuffer = new byte[validbytes - idx];
                 Array.Copy(data, idx, DataBuffer, 0, DataBuffer.Length);
             }

@@ -206,7 +206,7 @@ namespace NorvoRo.Loadbank.Extracted
                 // connect) throws here, and the read then reports 0 bytes.
                 ReceiveTimeout = sock.ReceiveTimeout;
                 remoteIP = sock.RemoteEndPoint;
-                if ((remoteIP as IPEndPoint)?.Port == 6606)
+                if ((remoteIP as IPEndPoint)?.Port == TemperatureDevice.API.TemperatureDevice_Eth_Port)
                     DURATION_WARNING += 200;
 
                 data = new byte[NeededBytes];
