@@ -162,7 +162,7 @@ namespace NorvoRo.Loadbank.Emulator
         /// <summary>
         /// Always returns null so callers can close and clear a field in one assignment.
         /// </summary>
-        static Socket DestoSock(Socket s)
+        static Socket DestroySock(Socket s)
         {
             if (s != null)
             {
@@ -174,9 +174,9 @@ namespace NorvoRo.Loadbank.Emulator
 
         public static void KillSockets()
         {
-            sBOOTP = DestoSock(sBOOTP);
-            sTFTP = DestoSock(sTFTP);
-            sUpdateSocket = DestoSock(sUpdateSocket);
+            sBOOTP = DestroySock(sBOOTP);
+            sTFTP = DestroySock(sTFTP);
+            sUpdateSocket = DestroySock(sUpdateSocket);
         }
 
         /// <summary>
@@ -260,8 +260,8 @@ namespace NorvoRo.Loadbank.Emulator
                 {
                     // Copies the mailbox fields before clearing the flag, so SendMagicPacket can
                     // accept a new request once the flag drops.
-                    IPAddress ipMB_USE = MAILBOX_SendMagic1;
-                    byte[] macMB_USE = MAILBOX_SendMagic2;
+                    IPAddress ipMB_USE = MAILBOX_SendMagicIP;
+                    byte[] macMB_USE = MAILBOX_SendMagicMAC;
 
                     //
                     // Build dictionary.. universe doesn't make sense yet
@@ -275,27 +275,27 @@ namespace NorvoRo.Loadbank.Emulator
                     }
 
                     FLAG_SendMagic = false;
-                    byte[] aryBOOTP = MagicPacket.Build(macMB_USE);
+                    byte[] aryMagicPacket = MagicPacket.Build(macMB_USE);
                     //
                     // Send the Magic Packet!
                     //
-                    IPEndPoint a = ipeMP;
-                    int ihndx = 0;
+                    IPEndPoint ipeMagicTarget = ipeMP;
+                    int iBytesSent = 0;
                     if (OPTION_MagicPacketTriesToSelectNetwork)
                     {
-                        byte[] ax = ipMB_USE.GetAddressBytes();
-                        if (ax.Length == 4)
+                        byte[] aryIPBytes = ipMB_USE.GetAddressBytes();
+                        if (aryIPBytes.Length == 4)
                         {
-                            var b = IPAddressExtensions.GetBroadcastAddress(ipMB_USE, IPAddress.Parse("255.255.255.0"));
-                            a.Address = b;
+                            var ipBroadcast = IPAddressExtensions.GetBroadcastAddress(ipMB_USE, IPAddress.Parse("255.255.255.0"));
+                            ipeMagicTarget.Address = ipBroadcast;
                         }
                     }
 
-                    ihndx = sUpdateSocket.SendTo(aryBOOTP, a);
+                    iBytesSent = sUpdateSocket.SendTo(aryMagicPacket, ipeMagicTarget);
 
-                    bool bFlag1 = ihndx == aryBOOTP.Length;
+                    bool bSentAll = iBytesSent == aryMagicPacket.Length;
 
-                    Console.WriteLine(DateTime.Now.ToString() + " :: MagicPacket() returned " + bFlag1);
+                    Console.WriteLine(DateTime.Now.ToString() + " :: MagicPacket() returned " + bSentAll);
                 }
 
                 //
@@ -369,9 +369,9 @@ namespace NorvoRo.Loadbank.Emulator
                             }
 
                             var aryBufferRsp = oBOOTP.ToBytes();
-                            int ihndx = sBOOTP.SendTo(aryBufferRsp, ipeTarget);
+                            int iBytesSent = sBOOTP.SendTo(aryBufferRsp, ipeTarget);
 
-                            ReportBOOTP(ipeTarget, "SendTo", ihndx);
+                            ReportBOOTP(ipeTarget, "SendTo", iBytesSent);
                         }
                         else
                         {
@@ -391,14 +391,14 @@ namespace NorvoRo.Loadbank.Emulator
                         aryRecv1[ij] = 0;
                     }
 
-                    EndPoint ipendTEST = new IPEndPoint(IPAddress.Any, 0);
+                    EndPoint ipendClient = new IPEndPoint(IPAddress.Any, 0);
 
                     //
                     // Collect bytes
                     //
-                    int bytesRead = sTFTP.ReceiveFrom(aryRecv1, SocketFlags.None, ref ipendTEST);
+                    int bytesRead = sTFTP.ReceiveFrom(aryRecv1, SocketFlags.None, ref ipendClient);
 
-                    Console.WriteLine(DateTime.Now.ToString() + " ::: sTFTP().ReceiveFrom(" + (ipendTEST != null ? ipendTEST.ToString() : null) + ") returned " + bytesRead + " bytes");
+                    Console.WriteLine(DateTime.Now.ToString() + " ::: sTFTP().ReceiveFrom(" + (ipendClient != null ? ipendClient.ToString() : null) + ") returned " + bytesRead + " bytes");
 
                     //
                     // Construct a TFTP packet
@@ -412,7 +412,7 @@ namespace NorvoRo.Loadbank.Emulator
                             // This local hides the field myT, so the child thread is not tracked
                             // here; ChildTFTPThread records itself.
                             Thread myT = new Thread(myTFTPThreadStart);
-                            myT.Start(ipendTEST);
+                            myT.Start(ipendClient);
                         }
                     }
                 }
@@ -494,26 +494,26 @@ namespace NorvoRo.Loadbank.Emulator
         {
             bool FLAG_GO = true;
 
-            var ipeTEST = arg as IPEndPoint;
+            var ipeClient = arg as IPEndPoint;
 
             lock (aryChildThreads)
             {
                 aryChildThreads.Add(Thread.CurrentThread);
 
-                if (aryChildThreadIPs.Contains(ipeTEST.Address))
+                if (aryChildThreadIPs.Contains(ipeClient.Address))
                 {
                     FLAG_GO = false;
                 }
                 else
                 {
-                    aryChildThreadIPs.Add(ipeTEST.Address);
+                    aryChildThreadIPs.Add(ipeClient.Address);
                 }
             }
 
 
             if (FLAG_GO == true)
             {
-                TFTPFile(ipeTEST);
+                TFTPFile(ipeClient);
             }
 
             lock (aryChildThreads)
@@ -525,9 +525,9 @@ namespace NorvoRo.Loadbank.Emulator
 
                 // The IP is removed even by a duplicate thread that never added it, which can free
                 // the slot of a transfer still running.
-                if (aryChildThreadIPs.Contains(ipeTEST.Address))
+                if (aryChildThreadIPs.Contains(ipeClient.Address))
                 {
-                    aryChildThreadIPs.Remove(ipeTEST.Address);
+                    aryChildThreadIPs.Remove(ipeClient.Address);
                 }
             }
         }
@@ -544,7 +544,7 @@ namespace NorvoRo.Loadbank.Emulator
             DateTime dt1 = DateTime.Now;
 
             IPEndPoint ipeProxy = epRemote;
-            EndPoint ipTest2 = new IPEndPoint(IPAddress.Any, 0);
+            EndPoint epRecvFrom = new IPEndPoint(IPAddress.Any, 0);
 
             IPAddress ip = IPAddress.Any;
             Socket sTFTP_Child = CreateUDPSock(ip, 0, false, true);
@@ -563,7 +563,7 @@ namespace NorvoRo.Loadbank.Emulator
             var oFirmUse = oFirmware;
             if (oFirmUse == null)
             {
-                sTFTP_Child = DestoSock(sTFTP_Child);
+                sTFTP_Child = DestroySock(sTFTP_Child);
                 TriggerErrorMessage(epRemote, "TFTPFile: no firmware loaded", null, null);
                 return;
             }
@@ -578,7 +578,7 @@ namespace NorvoRo.Loadbank.Emulator
             //
             int AbsolutelyMaxBlocks = (int)(ui32Len / 512) + 1;
 
-            int NNNN = -1;
+            int iLastPercentReported = -1;
 
             while (flagNotDone)
             {
@@ -598,12 +598,12 @@ namespace NorvoRo.Loadbank.Emulator
                     bool spewCondition1 = false;
 
                     // Progress is reported about every 10 percent, plus the first and last blocks;
-                    // NNNN starting at -1 lets block 1 report.
+                    // iLastPercentReported starting at -1 lets block 1 report.
                     var percentageSent = (iBlkNum * 100) / AbsolutelyMaxBlocks;
-                    if (percentageSent >= NNNN + 10)
+                    if (percentageSent >= iLastPercentReported + 10)
                     {
                         spewCondition1 = true;
-                        NNNN = percentageSent;
+                        iLastPercentReported = percentageSent;
                     }
 
                     if (spewCondition1 || lPart || lFirstOne)
@@ -613,7 +613,7 @@ namespace NorvoRo.Loadbank.Emulator
                         Console.WriteLine(DateTime.Now.ToString() + " :: (" + percentageSent + ") TFTPFile[" + iBlkNum + "].Send(" + ipeProxy + ") = " + sendTFTP);
                     }
 
-                    int recvTFTP = sTFTP_Child.ReceiveFrom(aryRecv2, ref ipTest2);
+                    int recvTFTP = sTFTP_Child.ReceiveFrom(aryRecv2, ref epRecvFrom);
                     var tTFTP2 = new TFTPPacket(aryRecv2, 0, recvTFTP);
 
                     //
@@ -628,7 +628,7 @@ namespace NorvoRo.Loadbank.Emulator
                         //
                         // Describe it
                         //
-                        var strMsg = String.Format(" :: Fail! TFTPFile[{0}].ReceiveFrom({1}) => {2}, ", iBlkNum, ipTest2, tTFTP2.OpCode);
+                        var strMsg = String.Format(" :: Fail! TFTPFile[{0}].ReceiveFrom({1}) => {2}, ", iBlkNum, epRecvFrom, tTFTP2.OpCode);
 
                         Console.WriteLine(DateTime.Now.ToString() + strMsg);
                     }
@@ -679,7 +679,7 @@ namespace NorvoRo.Loadbank.Emulator
 
             // Finishes with the last address received from, which is IPAddress.Any:0 if nothing
             // arrived.
-            TriggerTFTP((ipTest2 as IPEndPoint), iBlkNum, AbsolutelyMaxBlocks, true, 0);
+            TriggerTFTP((epRecvFrom as IPEndPoint), iBlkNum, AbsolutelyMaxBlocks, true, 0);
             TimeSpan tsDT = DateTime.Now - dt1;
             Console.WriteLine(DateTime.Now.ToString() + " :: TFTPFile.Finish(" + iBlkNum + " / " + AbsolutelyMaxBlocks + ") => " + tsDT.TotalMilliseconds + " ms");
         }
@@ -790,8 +790,8 @@ namespace NorvoRo.Loadbank.Emulator
         }
 
         static bool FLAG_SendMagic = false;
-        static IPAddress MAILBOX_SendMagic1 = IPAddress.Any;
-        static byte[] MAILBOX_SendMagic2 = new byte[0];
+        static IPAddress MAILBOX_SendMagicIP = IPAddress.Any;
+        static byte[] MAILBOX_SendMagicMAC = new byte[0];
 
         /// <summary>
         /// Single-slot mailbox: returns false while a request is pending; the background loop sends
@@ -799,16 +799,16 @@ namespace NorvoRo.Loadbank.Emulator
         /// </summary>
         public static bool SendMagicPacket(IPAddress ip, byte[] pui8MACAddr)
         {
-            bool flag1 = false;
+            bool flagAccepted = false;
             if (!FLAG_SendMagic)
             {
-                MAILBOX_SendMagic1 = ip;
-                MAILBOX_SendMagic2 = pui8MACAddr;
+                MAILBOX_SendMagicIP = ip;
+                MAILBOX_SendMagicMAC = pui8MACAddr;
                 FLAG_SendMagic = true;
 
-                flag1 = true;
+                flagAccepted = true;
             }
-            return flag1;
+            return flagAccepted;
         }
 
         static Dictionary<IPAddress, String> dictMACIP = new Dictionary<IPAddress, string>();
