@@ -294,14 +294,14 @@ namespace NorvoRo.Loadbank
             private set
             {
                 _LastConfig = value;
-                LoadbankConfig xxx = value;
+                LoadbankConfig lc = value;
 
                 // Only logs a mismatch between the stated and parsed config version; the config is
                 // still stored.
-                bool bWarning = (xxx.ConfigVersion == xxx.ThinkVersion) == false;
+                bool bWarning = (lc.ConfigVersion == lc.ThinkVersion) == false;
                 if (bWarning)
                 {
-                    ConsoleWriteLine(_ipaddress, string.Format("ConfigVersion={0} but parsed to {1}", xxx.ConfigVersion, xxx.ThinkVersion), true);
+                    ConsoleWriteLine(_ipaddress, string.Format("ConfigVersion={0} but parsed to {1}", lc.ConfigVersion, lc.ThinkVersion), true);
                 }
             }
         }
