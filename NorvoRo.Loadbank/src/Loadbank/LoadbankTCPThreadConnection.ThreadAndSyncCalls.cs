@@ -622,8 +622,8 @@ namespace NorvoRo.Loadbank
                         TimeSpan elapsed = (DateTime.Now - T_GetPayload.dtCompleted);
                         // Stale when the last payload completed at least _SecondsBetweenAutoUpdate
                         // ago.
-                        bool SomeseAreStale = elapsed.TotalSeconds >= _SecondsBetweenAutoUpdate;
-                        if (SomeseAreStale)
+                        bool SomeAreStale = elapsed.TotalSeconds >= _SecondsBetweenAutoUpdate;
+                        if (SomeAreStale)
                         {
                             if (T_GetPayload.TriggerState == TrigState.Allowed)
                             {
@@ -2024,8 +2024,8 @@ namespace NorvoRo.Loadbank
             List<LogEntry> aryEntries = new List<LogEntry>();
 
             // Without a socket a new one is opened and always closed at the end.
-            bool IsMyGetMeMySocket = s == null;
-            if (IsMyGetMeMySocket)
+            bool bGetMyOwnSocket = s == null;
+            if (bGetMyOwnSocket)
             {
                 s = GiveMeAnotherSocket(true);
                 CloseAtEnd = true;
@@ -2064,8 +2064,8 @@ namespace NorvoRo.Loadbank
 
         public object GetSysLogsCancellable(List<LogEntry> aryEntries, Action<uint> ProgressFunc, CancellationToken areCancel, Socket s = null, bool CloseSocketAtEnd = true)
         {
-            bool IsMyGetMeMySocket = s == null;
-            if (IsMyGetMeMySocket)
+            bool bGetMyOwnSocket = s == null;
+            if (bGetMyOwnSocket)
             {
                 s = GiveMeAnotherSocket(true);
                 CloseSocketAtEnd = true;
@@ -2249,8 +2249,8 @@ namespace NorvoRo.Loadbank
         public int ClearMeterLogs(Action<int> ProgressFunc, Socket s = null, bool CloseAtEnd = true)
         {
             int i = 0;
-            bool IsMyGetMeMySocket = s == null;
-            if (IsMyGetMeMySocket)
+            bool bGetMyOwnSocket = s == null;
+            if (bGetMyOwnSocket)
             {
                 s = GiveMeAnotherSocket(true);
                 CloseAtEnd = true;
@@ -2334,8 +2334,8 @@ namespace NorvoRo.Loadbank
         public int ClearPeriphLogs(Action<int> ProgressFunc, Socket s = null, bool CloseAtEnd = true)
         {
             int i = 0;
-            bool IsMyGetMeMySocket = s == null;
-            if (IsMyGetMeMySocket)
+            bool bGetMyOwnSocket = s == null;
+            if (bGetMyOwnSocket)
             {
                 s = GiveMeAnotherSocket(true);
                 CloseAtEnd = true;
