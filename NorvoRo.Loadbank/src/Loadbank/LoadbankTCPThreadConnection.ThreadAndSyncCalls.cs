@@ -931,7 +931,7 @@ namespace NorvoRo.Loadbank
 
 
                         // Reply command - 1 gives the request command reported in the event.
-                        TriggerAsyncResult((lbCMDS)(mCommand - 1u), rsFromNode);
+                        TriggerAsyncResult(mCommand - 1u, rsFromNode);
                         somethingFired = true;
                         break;
                     }
@@ -958,7 +958,7 @@ namespace NorvoRo.Loadbank
                             cdeSETPower = null;
                         }
 
-                        TriggerAsyncResult((lbCMDS)(mCommand - 1u), rsFromNode);
+                        TriggerAsyncResult(mCommand - 1u, rsFromNode);
                         somethingFired = true;
                         break;
                     }
