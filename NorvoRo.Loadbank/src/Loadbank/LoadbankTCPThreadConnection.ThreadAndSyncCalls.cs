@@ -1844,8 +1844,8 @@ namespace NorvoRo.Loadbank
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
             DiagMode = 0;
 
-            // Command number written directly; its reply carries status and then DiagMode.
-            uint outCMD = 11220; //(uint)lbCMDS. not there yet...
+            // Its reply carries status and then DiagMode.
+            uint outCMD = (uint)lbCMDS.LBCMD_GET_DIAGMODE;
             byte[] outPayload = new byte[0];
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             uint mCommand = transport.GetCommand(loadedBytes);
@@ -3173,8 +3173,8 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            // Command numbers written directly; replies carry command + 1.
-            uint outCMD = 55000;
+            // Replies carry command + 1.
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_EMU_VOLTS;
             byte[] outPayload = System.BitConverter.GetBytes(Volts);
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             UInt32 inCMD = transport.GetCommand(loadedBytes);
@@ -3198,7 +3198,7 @@ namespace NorvoRo.Loadbank
         {
             ResultStatus rs = ResultStatus.CALL_IS_DEFAULT;
 
-            uint outCMD = 55002;
+            uint outCMD = (uint)lbCMDS.LBCMD_SET_EMU_TAPPOS;
             byte[] outPayload = System.BitConverter.GetBytes(TapPosition);
             byte[] loadedBytes = transport.WriteReadMessage(_sockSYNC, outCMD, outPayload);
             UInt32 inCMD = transport.GetCommand(loadedBytes);
