@@ -2395,7 +2395,7 @@ namespace NorvoRo.Loadbank
             else
             {
                 // -13 for no data, -11 for a wrong reply.
-                le.retstat = (mdata.Length == 0) ? -13 : -11;
+                le.retstat = (mdata.Length == 0) ? (int)ResultStatus.CALL_IS_NO_BYTES_READ : (int)ResultStatus.CALL_IS_WRONG_RESPONSE;
             }
             return le;
         }
@@ -2439,7 +2439,7 @@ namespace NorvoRo.Loadbank
             }
             else
             {
-                le.retstat = (mdata.Length == 0) ? -13 : -11;
+                le.retstat = (mdata.Length == 0) ? (int)ResultStatus.CALL_IS_NO_BYTES_READ : (int)ResultStatus.CALL_IS_WRONG_RESPONSE;
             }
             return le;
         }
@@ -2466,7 +2466,7 @@ namespace NorvoRo.Loadbank
             }
             else
             {
-                le.retstat = (mdata.Length == 0) ? -13 : -11;
+                le.retstat = (mdata.Length == 0) ? (int)ResultStatus.CALL_IS_NO_BYTES_READ : (int)ResultStatus.CALL_IS_WRONG_RESPONSE;
             }
             return le;
         }
@@ -2487,7 +2487,7 @@ namespace NorvoRo.Loadbank
             else
             {
                 // Always -11 here, empty or not.
-                le.retstat = -11;
+                le.retstat = (int)ResultStatus.CALL_IS_WRONG_RESPONSE;
             }
             return le;
         }
@@ -2514,7 +2514,7 @@ namespace NorvoRo.Loadbank
             }
             else
             {
-                le.retstat = (mdata.Length == 0) ? -13 : -11;
+                le.retstat = (mdata.Length == 0) ? (int)ResultStatus.CALL_IS_NO_BYTES_READ : (int)ResultStatus.CALL_IS_WRONG_RESPONSE;
             }
             return le;
         }
@@ -2534,7 +2534,7 @@ namespace NorvoRo.Loadbank
             }
             else
             {
-                le.retstat = -11;
+                le.retstat = (int)ResultStatus.CALL_IS_WRONG_RESPONSE;
             }
             return le;
         }
