@@ -982,7 +982,7 @@ namespace NorvoRo.Loadbank
                         // Records start after a 4-byte status, 12 bytes each. Example: 40 bytes of
                         // data give 3 records at offsets 4, 16, 28.
                         int ptrData = 4;
-                        int itemLength = 12;
+                        int itemLength = PROBE_STATUS_MSG.NeedSize;
                         bool bTryParseResult = true;
                         // Reads until a record fails to parse, so the loop always ends on a
                         // failure.
@@ -2724,10 +2724,10 @@ namespace NorvoRo.Loadbank
                 int resultFromNode = System.BitConverter.ToInt32(mdata, 0);
 
                 // Computed but not used; the loop below reads until a parse fails.
-                int NumProbesReturned = (mdata.Length - 4) / 12;
+                int NumProbesReturned = (mdata.Length - 4) / PROBE_STATUS_MSG.NeedSize;
 
                 int ptrData = 4;
-                int itemLength = 12;
+                int itemLength = PROBE_STATUS_MSG.NeedSize;
                 bool bTryParseResult = true;
                 while (bTryParseResult)
                 {
