@@ -1529,8 +1529,8 @@ namespace NorvoRo.Loadbank
                         {
                             // The flag is true only when the model's alarm configuration comes
                             // from the loadbank config.
-                            bool Ignores = (instance.AlarmConfigComesFrom == ValueComesFrom.LoadbankConfig);
-                            retval = new CustomPreBuiltModel { Model = instance.HWConfig, FLAG_PayAttentionToAlarmConfig = Ignores, 
+                            bool PaysAttention = (instance.AlarmConfigComesFrom == ValueComesFrom.LoadbankConfig);
+                            retval = new CustomPreBuiltModel { Model = instance.HWConfig, FLAG_PayAttentionToAlarmConfig = PaysAttention, 
                                                                 ABS = instance.tnsDefaultType, 
                                                                 FullOnSensorConfig = abaseSensorStruct.GetPreBuiltSensorConfig(instance.HWConfig, strPreBuiltModelName) };
                         }
@@ -2114,8 +2114,8 @@ namespace NorvoRo.Loadbank
             List<PowerTriangle> limbo = new List<PowerTriangle>();
             if (!double.IsNaN(V) && !double.IsNaN(F))
             {
-                List<double>    pwrWinPwrW = new List<double>();
-                List<double>    pwrVarinPwrVAR = new List<double>();
+                List<double>    pwrWSteps = new List<double>();
+                List<double>    pwrVARSteps = new List<double>();
                 // A NaN minimum or maximum leaves that list empty. Only the other kind of step is
                 // produced.
                 if (!double.IsNaN(MinW) && !double.IsNaN(MaxW))
@@ -2127,16 +2127,16 @@ namespace NorvoRo.Loadbank
                     while (sum < MaxW)
                     {
                         if ((sum + pwrW) <= MaxW)
-                            pwrWinPwrW.Add(pwrW);
+                            pwrWSteps.Add(pwrW);
                         else
                         {
                             pwrW = MaxW - sum;
-                            pwrWinPwrW.Add(pwrW);
+                            pwrWSteps.Add(pwrW);
                         }
                         sum += pwrW;
                         pwrW *= 2;
                     }
-                    pwrWinPwrW.Sort();
+                    pwrWSteps.Sort();
                 }
                 if (!double.IsNaN(MinVAR) && !double.IsNaN(MaxVAR))
                 {
@@ -2145,24 +2145,24 @@ namespace NorvoRo.Loadbank
                     while (sum < MaxVAR)
                     {
                         if ((sum + powerVar) <= MaxVAR)
-                            pwrVarinPwrVAR.Add(powerVar);
+                            pwrVARSteps.Add(powerVar);
                         else
                         {
                             powerVar = MaxVAR - sum;
-                            pwrVarinPwrVAR.Add(powerVar);
+                            pwrVARSteps.Add(powerVar);
                         }
                         sum += powerVar;
                         powerVar *= 2;
                     }
-                    pwrVarinPwrVAR.Sort();
+                    pwrVARSteps.Sort();
                 }
                 // Watt steps take the lower switch indexes and VAR steps follow them, so callers
                 // indexing switches see the resistive steps first.
-                foreach (double wAtom in pwrWinPwrW)
+                foreach (double wAtom in pwrWSteps)
                 {
                     limbo.Add(PowerTriangle.CreateFromWAndVAR(V, F, wAtom, 0));
                 }
-                foreach (double varAtom in pwrVarinPwrVAR)
+                foreach (double varAtom in pwrVARSteps)
                 {
                     limbo.Add(PowerTriangle.CreateFromWAndVAR(V, F, 0, varAtom));
                 }
@@ -2407,17 +2407,17 @@ namespace NorvoRo.Loadbank
                 retval += "[" + zeroValue.ToString() + "]";
             else
             {
-                bool    firstpass = false;
+                bool    firstPassDone = false;
                 foreach (Enum ie in Enum.GetValues(enumType))
                 {
                     if (ie.Equals(zeroValue))
                         continue;
                     if (valueContainer.HasFlag(ie))
                     {
-                        if (firstpass)
+                        if (firstPassDone)
                             retval += Seperator;
                         retval += "[" + ie.ToString() + "]";
-                        firstpass = true;
+                        firstPassDone = true;
                     }
                 }
             }
@@ -2595,9 +2595,9 @@ namespace NorvoRo.Loadbank
                             {
                                 PowerTriangle pt1 = ptList1[i];
                                 PowerTriangle pt2 = ptList2[i];
-                                bool ac = (pt1.SystemVolts == pt2.SystemVolts);
-                                bool las = (pt1.Frequency == pt2.Frequency);
-                                if (ac && las)  // Call this match....
+                                bool sameVolts = (pt1.SystemVolts == pt2.SystemVolts);
+                                bool sameFreq = (pt1.Frequency == pt2.Frequency);
+                                if (sameVolts && sameFreq)  // Call this match....
                                 {
                                     retval = true;
                                 }
