@@ -629,18 +629,18 @@ namespace NorvoRo.Loadbank
         public static PowerTriangle CreateFromWAndVAR(double Volts, double Freq, double W, double VAR)
         {
             // This is 2πf (angular frequency), so L below is reactance divided by 2πf.
-            double cyclesPerSecond = 2 * Math.PI * Freq;
+            double radiansPerSecond = 2 * Math.PI * Freq;
             // Negative W or VAR is treated as zero here. A subtraction that overshoots therefore
             // yields a zero component rather than a negative R or L.
-            double V_squared = (VAR > 0) ? Math.Pow(VAR, 2) : 0;
+            double VAR_squared = (VAR > 0) ? Math.Pow(VAR, 2) : 0;
             double W_squared = (W > 0) ? Math.Pow(W, 2) : 0;
 
 
-            double SquaredSum = Math.Sqrt(W_squared + V_squared );
+            double ApparentPower = Math.Sqrt(W_squared + VAR_squared );
             // S/V gives current. S/I² then equals V²/S, which is the impedance magnitude. For
             // example 208 V and 4326 W with no VAR give 20.8 A and 10 Ω.
-            double Amps = (SquaredSum / Volts);
-            double LeftSideOfVLeqn = SquaredSum / Math.Pow(Amps, 2);
+            double Amps = (ApparentPower / Volts);
+            double Zmagnitude = ApparentPower / Math.Pow(Amps, 2);
 
             double Theta = 1;
             // Both positive gives atan(VAR/W). Only VAR gives π/2, which is pure inductance. Only
@@ -661,12 +661,12 @@ namespace NorvoRo.Loadbank
             }
 
             // |Z|·sinθ is the reactance and |Z|·cosθ is the resistance.
-            double L = LeftSideOfVLeqn * Math.Sin(Theta);
-            double R = LeftSideOfVLeqn * Math.Cos(Theta);
+            double XL = Zmagnitude * Math.Sin(Theta);
+            double R = Zmagnitude * Math.Cos(Theta);
 
             double newR = R;
 
-            double newL = L / cyclesPerSecond;
+            double newL = XL / radiansPerSecond;
 
             double newSystemVolts = Volts;
 
@@ -681,14 +681,14 @@ namespace NorvoRo.Loadbank
         public static PowerTriangle CreateFromDeltaR(double Volts, double Freq, double RDeltaLeg)
         {
             double Resistance = RDeltaLeg;
-            double Conductance = RDeltaLeg + RDeltaLeg;
+            double DoubleResistance = RDeltaLeg + RDeltaLeg;
 
             // RDeltaLeg in parallel with 2·RDeltaLeg gives 2/3 of RDeltaLeg, and halving that
             // leaves a third. For example 30 Ω becomes 20 Ω, then 10 Ω. This is the inverse of
             // R_In_Delta.
-            double RSquared_per_faux_phase = (Resistance * Conductance) / (Resistance + Conductance);
+            double RParallel_per_faux_phase = (Resistance * DoubleResistance) / (Resistance + DoubleResistance);
 
-            double Rper = RSquared_per_faux_phase / 2.0;   // This is the R we knew and loved back in Wye.
+            double Rper = RParallel_per_faux_phase / 2.0;   // This is the R we knew and loved back in Wye.
 
             double L = 0; 
 
