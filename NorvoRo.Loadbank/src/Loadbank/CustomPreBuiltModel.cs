@@ -228,22 +228,22 @@ namespace NorvoRo.Loadbank
                     TestValx = bABS_1 && bABS_2 && bABS_3;
 
                     //---Check everything in here
-                    bool DBL = false;
+                    bool BytesMatch = false;
                     byte[] aMASTER = tns1.ToBytes();
                     byte[] aCHECK = tns2.ToBytes();
                     if(aMASTER.Length == aCHECK.Length)
                     {
 
-                        DBL = true;
+                        BytesMatch = true;
                         for (int i = 0; i < aMASTER.Length; i++)
                         {
-                            if (aMASTER[i] != aCHECK[i]) { DBL = false; break; }
+                            if (aMASTER[i] != aCHECK[i]) { BytesMatch = false; break; }
                         }
                     }
 
                     // This overwrites the marker, version and name result above, so only the byte
                     // comparison decides TestValx.
-                    TestValx = DBL;
+                    TestValx = BytesMatch;
                 }
 
                 // Model is always compared; power meter and amp limit only when their flags are
@@ -509,15 +509,15 @@ namespace NorvoRo.Loadbank
                         double KVAR = PT_Step.KVAR;
                         // KVAR can be negative, so the absolute value decides whether it is shown;
                         // KW is shown only when positive.
-                        bool usINGVAR = Math.Abs(KVAR) > 0;
+                        bool usingKVAR = Math.Abs(KVAR) > 0;
 
                         KW_Total += KW;
                         KVAR_Total += KVAR;
-                        if ((KW > 0) || usINGVAR)
+                        if ((KW > 0) || usingKVAR)
                         {
                             sb.Append(" [");
                             if (KW > 0) { sb.AppendFormat("{0:0.0##} KW", KW); }
-                            if (usINGVAR) { sb.AppendFormat(" {0:0.0##} KVAR", KVAR); }
+                            if (usingKVAR) { sb.AppendFormat(" {0:0.0##} KVAR", KVAR); }
                             sb.Append("]");
                         }
                     }
