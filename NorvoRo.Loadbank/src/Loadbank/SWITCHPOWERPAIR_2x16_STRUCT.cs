@@ -102,14 +102,14 @@ namespace NorvoRo.Loadbank
             {
                 SwitchPowerPairU16 spp = new SwitchPowerPairU16();
                 double kW = i < aryKW.Length ? aryKW[i] : 0;
-                double kV = i < aryKVAR.Length ? aryKVAR[i] : 0;
+                double kVAR = i < aryKVAR.Length ? aryKVAR[i] : 0;
                 // Deal with rated kW/kVAR > 3000 so as to not make a UInt16 overflow
                 if (IWantTwoDigitStorage)
                 {
                     // Two-digit storage keeps hundredths of a kW: 12.34 kW becomes 1234. The
                     // UInt16 cast caps usable values near 655 kW.
                     spp.KWValue = (UInt16)(kW * 1000 / 10);
-                    spp.KVARValue = (UInt16)(kV * 1000 / 10);
+                    spp.KVARValue = (UInt16)(kVAR * 1000 / 10);
                 }
                 else
                 {
@@ -117,7 +117,7 @@ namespace NorvoRo.Loadbank
 					spp.KWValue = (UInt16)(kW * 1000 / 100);
                     // One-digit storage keeps tenths: 250 kW becomes 2500 and 12.34 kW becomes
                     // 123, extending the range to about 6553 kW.
-                    spp.KVARValue = (UInt16)(kV * 1000 / 100);
+                    spp.KVARValue = (UInt16)(kVAR * 1000 / 100);
                 }
                 ret.Values.Add(spp);
             }
@@ -136,20 +136,20 @@ namespace NorvoRo.Loadbank
             // An index out of range returns {0, 0}, not an exception.
             if (idx >= 0 && idx < Values.Count)
             {
-                SwitchPowerPairU16 yah = Values[idx];
+                SwitchPowerPairU16 spp = Values[idx];
 
                 // The divisor must match the flag used when the tap was built, or readings are off
                 // by a factor of ten.
                 if (UseTwoDigitStorage)
                 {
-                    ret[0] = ((double)yah.KWValue) / 100.0;
-                    ret[1] = ((double)yah.KVARValue) / 100.0;
+                    ret[0] = ((double)spp.KWValue) / 100.0;
+                    ret[1] = ((double)spp.KVARValue) / 100.0;
                 }
                 else
                 {
                     // The result target for DX4000 hundreds value is 1 decimal place, not two. 
-                    ret[0] = ((double)yah.KWValue) / 10.0;
-                    ret[1] = ((double)yah.KVARValue) / 10.0;
+                    ret[0] = ((double)spp.KWValue) / 10.0;
+                    ret[1] = ((double)spp.KVARValue) / 10.0;
                 }
             }
             return ret;
