@@ -154,12 +154,12 @@ namespace NorvoRo.Loadbank
 			oVal.ErrorInRealUnits = Allowed_UnitError;
 			oVal.AccuracyPercentAsDecimal = Allowed_ErrorPerDec;
 			oVal.RangeValueForErrorCalc = ExpectedValue;
-			bool b2 = oVal.ComputePassOrFail();
+			bool bValidationPassed = oVal.ComputePassOrFail();
 
 			// A zero expected value allows no percent error; only the unit error can widen it.
 			double dAllowedError = (double)((double)ExpectedValue * Allowed_ErrorPerDec );
 			double dActualError = (double)ReadValue - ExpectedValue;
-			bSuccess = b2 || Math.Abs(dActualError) <= Math.Abs(dAllowedError);
+			bSuccess = bValidationPassed || Math.Abs(dActualError) <= Math.Abs(dAllowedError);
 
 			return bSuccess;
 		}

@@ -101,7 +101,7 @@ namespace NorvoRo.Loadbank.HardwareConfigs
         {
             List<CustomPreBuiltModel> aryModified = new List<CustomPreBuiltModel>();
 
-            double[] shith = new double[] { 25, 25, 50, 100, 200, 200, 200, 200, 250, 250, 250, 250, 250, 250, 250, 250 };
+            double[] aryResistiveSwitches = new double[] { 25, 25, 50, 100, 200, 200, 200, 200, 250, 250, 250, 250, 250, 250, 250, 250 };
 
             return aryModified.ToArray();
         }
