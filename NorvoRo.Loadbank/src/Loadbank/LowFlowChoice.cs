@@ -123,43 +123,43 @@ namespace NorvoRo.Loadbank
             if (strType.StartsWith("LC20_720KW"))
             {
                 // The first entry in each list has EnableValue 0, which is the OFF state.
-                retList.Add(new LowFlowChoice("OFF", 60.0d, (ushort)ushort.MaxValue, 0, (ushort)0));
+                retList.Add(new LowFlowChoice("OFF", 60.0d, ushort.MaxValue, 0, (ushort)0));
                 retList.Add(new LowFlowChoice("No (SW8)", 50.0d, (ushort)0x037f, 1, (ushort)0));
                 retList.Add(new LowFlowChoice("No (SW6, SW9)", 40.0d, (ushort)0x02df, 1, (ushort)0));
                 retList.Add(new LowFlowChoice("No (SW6, SW8, SW9)", 30.0d, (ushort)0x025f, 1, (ushort)0));
                 retList.Add(new LowFlowChoice("No (SW6, SW7, SW9, SW10)", 20.0d, (ushort)0x009f, 1, (ushort)0));
-                retList.Add(new LowFlowChoice("Unrestricted", 20.0d, (ushort)ushort.MaxValue, 1, (ushort)0));
+                retList.Add(new LowFlowChoice("Unrestricted", 20.0d, ushort.MaxValue, 1, (ushort)0));
             }
             else if (strType.StartsWith("LC20P_125KW"))
             {
-                retList.Add(new LowFlowChoice("OFF", 40.0d, (ushort)ushort.MaxValue, 0, (ushort)0));
+                retList.Add(new LowFlowChoice("OFF", 40.0d, ushort.MaxValue, 0, (ushort)0));
             }
             else if (strType.StartsWith("LC20C_125KW"))
             {
-                retList.Add(new LowFlowChoice("OFF", 40.0d, (ushort)ushort.MaxValue, 0, (ushort)0));
+                retList.Add(new LowFlowChoice("OFF", 40.0d, ushort.MaxValue, 0, (ushort)0));
             }
             else if (strType.StartsWith("LC20"))
             {
-                retList.Add(new LowFlowChoice("OFF", 40.0d, (ushort)ushort.MaxValue, 0, (ushort)0));
+                retList.Add(new LowFlowChoice("OFF", 40.0d, ushort.MaxValue, 0, (ushort)0));
                 retList.Add(new LowFlowChoice("No (SW9, SW7)", 25.0d, (ushort)0x00BF, 1, (ushort)0));
                 retList.Add(new LowFlowChoice("No (SW8, SW6)", 25.0d, (ushort)0x015f, 1, (ushort)0));
                 retList.Add(new LowFlowChoice("No (SW9, SW8, SW7, SW6)", 10.0d, (ushort)0x001f, 1, (ushort)0));
-                retList.Add(new LowFlowChoice("Unrestricted", 20.0d, (ushort)ushort.MaxValue, 1, (ushort)0));
+                retList.Add(new LowFlowChoice("Unrestricted", 20.0d, ushort.MaxValue, 1, (ushort)0));
             }
             else if (strType.StartsWith("LC35"))
             {
-                retList.Add(new LowFlowChoice("OFF", 66.0d, (ushort)ushort.MaxValue, 0, (ushort)500));
-                retList.Add(new LowFlowChoice("ON", 59.0d, (ushort)ushort.MaxValue, 1, (ushort)400));
-                retList.Add(new LowFlowChoice("ON", 53.0d, (ushort)ushort.MaxValue, 1, (ushort)300));
-                retList.Add(new LowFlowChoice("ON", 46.0d, (ushort)ushort.MaxValue, 1, (ushort)200));
+                retList.Add(new LowFlowChoice("OFF", 66.0d, ushort.MaxValue, 0, (ushort)500));
+                retList.Add(new LowFlowChoice("ON", 59.0d, ushort.MaxValue, 1, (ushort)400));
+                retList.Add(new LowFlowChoice("ON", 53.0d, ushort.MaxValue, 1, (ushort)300));
+                retList.Add(new LowFlowChoice("ON", 46.0d, ushort.MaxValue, 1, (ushort)200));
                 // Every LC35 choice allows all relays; these choices limit load only through
                 // KWMax.
-                retList.Add(new LowFlowChoice("ON", 20.0d, (ushort)ushort.MaxValue, 1, (ushort)50));
+                retList.Add(new LowFlowChoice("ON", 20.0d, ushort.MaxValue, 1, (ushort)50));
             }
             else
             {
                 // No low flow choices.
-                retList.Add(new LowFlowChoice("OFF", 0.0d, (ushort)ushort.MaxValue, 0, (ushort)0));
+                retList.Add(new LowFlowChoice("OFF", 0.0d, ushort.MaxValue, 0, (ushort)0));
             }
 
             return retList.ToArray();
