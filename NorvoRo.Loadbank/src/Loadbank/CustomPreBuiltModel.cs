@@ -28,7 +28,7 @@ namespace NorvoRo.Loadbank
 
         public SupportedHWConfigs Model { get { return (SupportedHWConfigs)lbc.Model; } set { lbc.Model = (int)value; } }
         public PowerMeterTypeEnum PowerMeter { get { return (PowerMeterTypeEnum)lbc.MeterChoice; } set { lbc.MeterChoice = (byte)value; } }
-        public ushort AmpLimit { get { return lbc.AmpLimit; } set { lbc.AmpLimit = (ushort)(value); } }
+        public ushort AmpLimit { get { return lbc.AmpLimit; } set { lbc.AmpLimit = value; } }
         public UARTBaudRateEnum BaudRate { get { return (UARTBaudRateEnum)lbc.UARTBaud; } set { lbc.UARTBaud = (ushort)value; } }
         public UARTStopBitsEnum StopBits { get { return (UARTStopBitsEnum)lbc.UARTStopBits; } set { lbc.UARTStopBits = (ushort)value; } }
 

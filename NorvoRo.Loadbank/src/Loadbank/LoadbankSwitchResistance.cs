@@ -157,8 +157,8 @@ namespace NorvoRo.Loadbank
 			bool bValidationPassed = oVal.ComputePassOrFail();
 
 			// A zero expected value allows no percent error; only the unit error can widen it.
-			double dAllowedError = (double)((double)ExpectedValue * Allowed_ErrorPerDec );
-			double dActualError = (double)ReadValue - ExpectedValue;
+			double dAllowedError = (ExpectedValue * Allowed_ErrorPerDec );
+			double dActualError = ReadValue - ExpectedValue;
 			bSuccess = bValidationPassed || Math.Abs(dActualError) <= Math.Abs(dAllowedError);
 
 			return bSuccess;
@@ -222,7 +222,7 @@ namespace NorvoRo.Loadbank
 		{
 			List<LoadbankSwitchResistance> oRet = new List<LoadbankSwitchResistance>();
 
-			int nBitMaskShift = (int) 4;
+			int nBitMaskShift = 4;
 			uint nApplied = 0;
 			Type oTypeOfSoftIOMask = typeof(SoftIOBitMask);
 
@@ -279,7 +279,7 @@ namespace NorvoRo.Loadbank
 		{
 			List<LoadbankSwitchResistance> oRet = new List<LoadbankSwitchResistance>();
 
-			int nBitMaskShift = (int)4;
+			int nBitMaskShift = 4;
 			uint nApplied = 0;
 			Type oTypeOfSoftIOMask = typeof(SoftIOBitMask);
 			PowerTriangle ptAccumulate = null;
