@@ -131,9 +131,7 @@ namespace NorvoRo.Loadbank
                 double VAPresumed = ((3 * SystemVolts * SystemVolts) / W) ;
                 // Three R² terms divided by R give 3R, so 10 Ω in Y reads as 30 Ω per delta leg.
                 double sum = (R_In_WYE * R_In_WYE) + (R_In_WYE * R_In_WYE) + (R_In_WYE * R_In_WYE);
-                double DeltaRperLeg = sum / R_In_WYE;
-
-                return DeltaRperLeg;
+                return sum / R_In_WYE;
             }
         }
 
@@ -217,9 +215,7 @@ namespace NorvoRo.Loadbank
             // R=10 gives 12 A and 2880 W.
             double TheseAmps = VoltsAB / RForPP;
 
-            double AnsWatts = VoltsAB * TheseAmps;
-
-            return AnsWatts;
+            return VoltsAB * TheseAmps;
 
         }
         /// <summary>
@@ -427,8 +423,7 @@ namespace NorvoRo.Loadbank
 
         public PowerTriangle Clone()
         {
-            PowerTriangle pv = new PowerTriangle(this.R, this.L, this.SystemVolts, this.Frequency);
-            return pv; 
+            return new PowerTriangle(this.R, this.L, this.SystemVolts, this.Frequency);
         }
 
         /// <summary>
@@ -614,9 +609,7 @@ namespace NorvoRo.Loadbank
 
                 // The result is rebuilt from the scaled W and VAR at the new voltage and
                 // frequency.
-                PowerTriangle NewTriangle = PowerTriangle.CreateFromWAndVAR(newVoltage, ActualFrequency, NewW, NewVAR);
-
-                Answer = NewTriangle; 
+                Answer = PowerTriangle.CreateFromWAndVAR(newVoltage, ActualFrequency, NewW, NewVAR);
 
             }
 
@@ -664,14 +657,10 @@ namespace NorvoRo.Loadbank
             double XL = Zmagnitude * Math.Sin(Theta);
             double R = Zmagnitude * Math.Cos(Theta);
 
-            double newR = R;
-
             double newL = XL / radiansPerSecond;
 
-            double newSystemVolts = Volts;
 
-
-            return new PowerTriangle(newR, newL, newSystemVolts, Freq);
+            return new PowerTriangle(R, newL, Volts, Freq);
         }
 
         /// <summary>
@@ -692,9 +681,7 @@ namespace NorvoRo.Loadbank
 
             double L = 0; 
 
-            double SystemVolts = Volts;
-
-            return new PowerTriangle(Rper, L, SystemVolts, Freq);   // Note this is really an invented "YES" reference triangle.
+            return new PowerTriangle(Rper, L, Volts, Freq);   // Note this is really an invented "YES" reference triangle.
         }
 
         #endregion
