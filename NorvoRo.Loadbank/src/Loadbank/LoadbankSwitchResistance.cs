@@ -136,9 +136,7 @@ namespace NorvoRo.Loadbank
 				pt = new PowerTriangle(0,0,0,0);
 			}
 
-			LoadbankSwitchResistance ls = new LoadbankSwitchResistance(0, pt, false);
-
-			return ls;
+			return new LoadbankSwitchResistance(0, pt, false);
 		}
 
 		/// <summary>

@@ -2182,16 +2182,14 @@ namespace NorvoRo.Loadbank
                 PowerTriangle[]  nps = ProduceMixedSteps(np.Volts1, np.Frequency, np.MinStepWatts1, np.CapacityWatts1, np.MinStepVAR1, np.CapacityVAR1);
                 for (int i = 0; i < nps.Length; i++)
                 {
-                    PowerTriangle ptriangle = nps[i];
-                    SetSwitchArrayIndividualSwitchPowerValues(arySwitches, 0, i, ptriangle);
+                    SetSwitchArrayIndividualSwitchPowerValues(arySwitches, 0, i, nps[i]);
                 }
                 if (np.hasValidSecondMode())
                 {
                     PowerTriangle[] nps2 = ProduceMixedSteps(np.Volts2, np.Frequency, np.MinStepWatts2, np.CapacityWatts2, np.MinStepVAR2, np.CapacityVAR2);
                     for (int j = 0; j < nps2.Length; j++)
                     {
-                        PowerTriangle ptriangle = nps2[j];
-                        SetSwitchArrayIndividualSwitchPowerValues(arySwitches, 1, j, ptriangle);
+                        SetSwitchArrayIndividualSwitchPowerValues(arySwitches, 1, j, nps2[j]);
                     }
                 }
             }
@@ -2347,14 +2345,12 @@ namespace NorvoRo.Loadbank
         #region ExtendedSupport - things that can't be found in non-extended devices
         public virtual uint GetExtendedOutputsMaskForFeature(ModelSpecificActionEnum item)
         {
-            uint retval = 0;
-            return retval;
+            return 0;
         }
 
         public virtual uint GetExtendedInputsMaskForFeature(ModelSpecificActionEnum item)
         {
-            uint retval = 0;
-            return retval;
+            return 0;
         }
 
         public virtual string DecodeExtendedInputsToJSON()

@@ -39,8 +39,7 @@ namespace NorvoRo.Loadbank.HardwareConfigs
         public override CustomPreBuiltModel[] GetFullPreBuiltSubModels()
         {
             var workingList = new System.Collections.Generic.List<CustomPreBuiltModel>();
-            CustomPreBuiltModel m1 = MM13800("9700_10MW_13800V", ary9700KW);
-            workingList.Add(m1);
+            workingList.Add(MM13800("9700_10MW_13800V", ary9700KW));
             return workingList.ToArray();
         }
     }
