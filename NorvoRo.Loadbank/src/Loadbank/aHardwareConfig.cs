@@ -162,7 +162,7 @@ namespace NorvoRo.Loadbank
         public static bool ModelIsALiquidCoolThatShouldHaveGauges(int iModel)
         {
             // Model indexes 22 and 24 get gauges.
-            return (iModel == 22 || iModel == 24);
+            return (iModel == (int)SupportedHWConfigs.VelterexLiquidCooled || iModel == (int)SupportedHWConfigs.VelterexLiquidCooledUK);
         }
 
         public static bool ModelHasASensorConfig(SupportedHWConfigs SH)
@@ -1762,7 +1762,7 @@ namespace NorvoRo.Loadbank
         /// </summary>
         protected void SetAlarmsEnabled(SoftAlarmBitMask AlarmBitsAllowed)
         {
-            _AlarmsEnabledMask = (uint)AlarmBitsAllowed | 0x20u | 0x400u;
+            _AlarmsEnabledMask = (uint)AlarmBitsAllowed | (uint)SoftAlarmBitMask.MeterComm | (uint)SoftAlarmBitMask.ControllerFault;
         }
 
         private class TinySortablePower
