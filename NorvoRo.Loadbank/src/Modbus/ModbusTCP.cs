@@ -136,7 +136,7 @@ namespace NorvoRo.Modbus
 			byte pdufunc = (byte)(0x80 | (byte)CMD);
 
 			return (new byte[] {
-				(byte)pdufunc,
+				pdufunc,
 				(byte)ec
 			});
 		}
