@@ -39,7 +39,7 @@ namespace Velterex.SigmaAPI
 			int idx = StartingIDX;
             if((data !=null) && ( data.Length - StartingIDX >= ExpectedBytes)) 
             {
-               GatewaySoftwareVersion = ((double)(gUI16(data, idx,100)));
+               GatewaySoftwareVersion = gUI16(data, idx,100);
 				idx += 2;
 				ModbusMapVersion = abaseModbus.ToUI16(data, idx);
 				idx += 2;
