@@ -1312,7 +1312,7 @@ namespace Velterex.SigmaAPI
 			// Each child occupies a 100-register block starting at 0x1004, so child 2 reads from
 			// 0x1004 + 200 = 4300. The cast wraps silently once LBIDX * 100 pushes past 0xFFFF.
 			ushort customadddy = (ushort)(0x1004 + (LBIDX * 100));
-			var aryResult = SimpleReadHolding(s, (ushort)customadddy, 81, ref TransactionID) as ReadHoldingResponsePDU;
+			var aryResult = SimpleReadHolding(s, customadddy, 81, ref TransactionID) as ReadHoldingResponsePDU;
 
 			if (aryResult != null)
 			{
@@ -1594,7 +1594,7 @@ namespace Velterex.SigmaAPI
 		/// <returns></returns>
 		static WriteMultipleRequestPDU WriteWatchdogTimeout(ushort WDTimeout)
 		{
-			ushort TT = (ushort)(WDTimeout);
+			ushort TT = WDTimeout;
 
 			WriteMultipleRequestPDU wmrPDU = new WriteMultipleRequestPDU();
 			wmrPDU.CMD = Func.PRESET_MULTIPLE_REGISTERS;
@@ -1609,7 +1609,7 @@ namespace Velterex.SigmaAPI
 
 		static WriteMultipleRequestPDU WriteIdentifyLocate(ushort EnableState, ushort Which = 0)
 		{
-			ushort KK = (ushort)(EnableState);
+			ushort KK = EnableState;
 
 			WriteMultipleRequestPDU wmrPDU = new WriteMultipleRequestPDU();
 			wmrPDU.CMD = Func.PRESET_MULTIPLE_REGISTERS;
