@@ -61,8 +61,7 @@ namespace NorvoRo.Loadbank.TemperatureDevice
                     uint uiReturnedCMD = msgsys.GetCommand(aryRETDATA);
                     byte[] aryTheData = msgsys.GetData(aryRETDATA);
                     // The reply data begins with a 32-bit status in host byte order.
-                    int iReturned = BitConverter.ToInt32(aryTheData, 0);
-                    iRETVAL = iReturned;
+                    iRETVAL = BitConverter.ToInt32(aryTheData, 0);
                 }
 
                 // Reached only when no exception occurs, and it runs whether or not the connect
