@@ -854,8 +854,7 @@ namespace NorvoRo.Loadbank
 
       public static void Start()
       {
-         object botsParam = null;
-         StartThread(botsParam);
+         StartThread(null);
       }
 
       public static void Kill()
