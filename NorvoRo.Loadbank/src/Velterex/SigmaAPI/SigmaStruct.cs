@@ -647,7 +647,7 @@ namespace Velterex.SigmaAPI
         public NorvoRo.Loadbank.LoadbankPayloadData To_iLBPayload()
         {
             SigmaFullPayload sfp = this;
-            LoadbankPayloadData data = new LoadbankPayloadData()
+            return new LoadbankPayloadData()
             {
                 VoltsAB = (float)sfp.VoltsAB,
                 VoltsBC = (float)sfp.VoltsBC,
@@ -674,8 +674,6 @@ namespace Velterex.SigmaAPI
 
                 ValidParse = ValidParseEnum.TRUE
             };
-
-            return data;
         }
 
         /// <summary>
