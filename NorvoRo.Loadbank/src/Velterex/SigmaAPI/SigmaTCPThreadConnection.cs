@@ -1383,8 +1383,7 @@ namespace Velterex.SigmaAPI
 
 			ModbusTCP resTCP = BackAndForth(s, ref TransactionID, reqPDU);
 
-			var response = resTCP.ParseMessageAsResponse();
-			return response;
+			return resTCP.ParseMessageAsResponse();
 		}
 
 		static ResponsePDU SimpleReadHolding(Socket s, ushort Addy, ushort RegisterCount, ref ushort TransactionID)
