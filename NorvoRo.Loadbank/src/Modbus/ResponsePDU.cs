@@ -130,12 +130,12 @@ namespace NorvoRo.Modbus
         public WriteMultipleResponsePDU()
             : base()
         {
-            CMD = 0x10;
+            CMD = (byte)Func.PRESET_MULTIPLE_REGISTERS;
         }
         public WriteMultipleResponsePDU(UInt16 Address, UInt16 Count)
             : base()
         {
-            CMD = 0x10;
+            CMD = (byte)Func.PRESET_MULTIPLE_REGISTERS;
             this.Address = Address;
             this.Count = Count;
         }
@@ -221,7 +221,7 @@ namespace NorvoRo.Modbus
         /// <summary>
         /// Sub Function Code MEIType A 0xOE
         /// </summary>
-        public byte SubFunctionCode = 0x0E;
+        public byte SubFunctionCode = (byte)MEITypeEnum.ReadDeviceID;
         /// <summary>
         /// Product ID This value is specific to the vendor. Loadbank = 0x01
         /// </summary>
