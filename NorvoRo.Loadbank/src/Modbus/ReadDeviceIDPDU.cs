@@ -9,7 +9,7 @@ namespace NorvoRo.Modbus
         /// <summary>
         /// MODBUS/IDA Encapsulated Interface (MEI) Type	1 Byte 0x0E
         /// </summary>
-        public byte MEIType = 0x0E;
+        public byte MEIType = (byte)MEITypeEnum.ReadDeviceID;
         /// <summary>
         /// Read Device ID code	1 Byte 
         /// (01) Request to get the basic device identification (stream access)
