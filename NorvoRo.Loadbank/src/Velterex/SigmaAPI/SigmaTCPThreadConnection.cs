@@ -1376,7 +1376,7 @@ namespace Velterex.SigmaAPI
 			ReadDeviceIDPDU reqPDU = new ReadDeviceIDPDU()
 			{
 				CMD = Func.F43_Read_Device_Identification,
-				MEIType = 14,
+				MEIType = (byte)MEITypeEnum.ReadDeviceID,
 				ReadDeviceIDCode = 1, //Basic
 				ObjectID = 0
 			};
