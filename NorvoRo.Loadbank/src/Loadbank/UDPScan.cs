@@ -351,17 +351,17 @@ namespace NorvoRo.Loadbank
 
             sOut += ", CMD=" + command + ", DZ=" + docsize;
 
-            if ((command == 200) && (docsize >= 8) && (received.Length >= 16))
+            if ((command == (UInt32)UDPETHCMD.TDBEACON) && (docsize >= 8) && (received.Length >= 16))
             {
                Found = true;
                ReportTDBeacon(RemoteIpEndPoint, received, CameFromBroadcast);
             }
-            else if ((command == 101) && (docsize >= 20) && (received.Length >= 28))
+            else if ((command == (UInt32)UDPETHCMD.LBRESPONSE) && (docsize >= 20) && (received.Length >= 28))
             {
                Found = true;
                ReportLoadbank(RemoteIpEndPoint, received, CameFromBroadcast);
             }
-            else if ((command == 100) && (docsize == 0))
+            else if ((command == (UInt32)UDPETHCMD.POLLLBNETWORK) && (docsize == 0))
             {
                Found = true;
                ReportBroadcast(RemoteIpEndPoint, CameFromBroadcast);
@@ -924,7 +924,7 @@ namespace NorvoRo.Loadbank
          if (udpScanner != null)
          {
             byte[] data = new byte[8];
-            UInt32 command = 100;
+            UInt32 command = (UInt32)UDPETHCMD.POLLLBNETWORK;
             UInt32 docsize = 0;
 
             UInt32ToBits(data, 0, command);
