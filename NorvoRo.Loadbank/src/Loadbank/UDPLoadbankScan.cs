@@ -167,7 +167,7 @@ namespace NorvoRo.Loadbank
 
                     // Only command 101 with a data count of at least 20 is reported; shorter or
                     // other packets are logged and ignored.
-                    if (EthCmd == 101 && DataCount >= 20)
+                    if (EthCmd == (UInt32)UDPETHCMD.LBRESPONSE && DataCount >= 20)
                     {
                         ReportLoadbank(ipep.Address, received);
                     }
