@@ -205,10 +205,10 @@ namespace NorvoRo.Loadbank.MDNS
         {
             return ParseL2(0, "B", buff, ref idx, MaxLength);
         }
-        private static string[] ParseL2(int recusioncount, string strN, byte[] buff, ref int idx, int? MaxLength = null)
+        private static string[] ParseL2(int recursionCount, string strN, byte[] buff, ref int idx, int? MaxLength = null)
         {
             // Caps the pointer depth so that looping pointers cannot recurse forever.
-            if (recusioncount > 50)
+            if (recursionCount > 50)
             {
                 idx = MaxLength.HasValue ? MaxLength.Value : buff.Length;
                 return new string[0];
@@ -227,11 +227,11 @@ namespace NorvoRo.Loadbank.MDNS
             // bytes.
             if (i > 99)
             {
-                int recoveries_idx = ((((int)aMDNSbase.BUI16(buff, (idx - 1))) & 0x3fff));
+                int pointer_idx = ((((int)aMDNSbase.BUI16(buff, (idx - 1))) & 0x3fff));
                 idx = idx + 1;
-                int trash_idx = recoveries_idx;
-                recusioncount++;
-                string[] s2 = ParseL2(recusioncount, "F", buff, ref trash_idx, MaxLength);
+                int trash_idx = pointer_idx;
+                recursionCount++;
+                string[] s2 = ParseL2(recursionCount, "F", buff, ref trash_idx, MaxLength);
                 aryLabels.AddRange(s2);
                 i = 0;
             }
@@ -255,11 +255,11 @@ namespace NorvoRo.Loadbank.MDNS
 
                 if (i > 99)
                 {
-                    int recoveries_idx = ((((int)aMDNSbase.BUI16(buff, (idx - 1))) & 0x3fff));
+                    int pointer_idx = ((((int)aMDNSbase.BUI16(buff, (idx - 1))) & 0x3fff));
                     idx = idx + 1;
-                    int trash_idx = recoveries_idx;
-                    recusioncount++;
-                    string[] s2 = ParseL2(recusioncount, "I", buff, ref trash_idx, MaxLength);
+                    int trash_idx = pointer_idx;
+                    recursionCount++;
+                    string[] s2 = ParseL2(recursionCount, "I", buff, ref trash_idx, MaxLength);
                     aryLabels.AddRange(s2);
                     i = 0;
                 }
