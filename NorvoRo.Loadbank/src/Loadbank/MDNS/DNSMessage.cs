@@ -59,9 +59,9 @@ namespace NorvoRo.Loadbank.MDNS
                             if (idx > MaxLength)
                                 break;
 
-                            DNSAnswer DNSQ = new DNSAnswer();
-                            DNSQ.Parse(buff, ref idx, MaxLength);
-                            Answers.Add(DNSQ);
+                            DNSAnswer DNSA = new DNSAnswer();
+                            DNSA.Parse(buff, ref idx, MaxLength);
+                            Answers.Add(DNSA);
                         }
                     }
                     if (AuthRRCount > 0)
@@ -70,9 +70,9 @@ namespace NorvoRo.Loadbank.MDNS
                         {
                             if (idx > MaxLength)
                                 break;
-                            DNSAnswer DNSQ = new DNSAnswer();
-                            DNSQ.Parse(buff, ref idx, MaxLength);
-                            AuthAnswers.Add(DNSQ);
+                            DNSAnswer DNSA = new DNSAnswer();
+                            DNSA.Parse(buff, ref idx, MaxLength);
+                            AuthAnswers.Add(DNSA);
                         }
                     }
                     if (AdditionalRRCount > 0)
@@ -81,9 +81,9 @@ namespace NorvoRo.Loadbank.MDNS
                         {
                             if (idx > MaxLength)
                                 break;
-                            DNSAnswer DNSQ = new DNSAnswer();
-                            DNSQ.Parse(buff, ref idx, MaxLength);
-                            AdditionalAnswers.Add(DNSQ);
+                            DNSAnswer DNSA = new DNSAnswer();
+                            DNSA.Parse(buff, ref idx, MaxLength);
+                            AdditionalAnswers.Add(DNSA);
                         }
                     }
                 }
