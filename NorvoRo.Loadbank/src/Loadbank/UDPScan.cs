@@ -382,9 +382,9 @@ namespace NorvoRo.Loadbank
                   
          IPAddress Key = remoteIpEndPoint.Address;
 
-         bool bFound = aryIgnoreTheseIPs.Contains(Key);
+         bool bIgnored = aryIgnoreTheseIPs.Contains(Key);
 
-         if (!bFound)
+         if (!bIgnored)
          {
             bool okForThisNetwork = false;
             lock (aryBroadcastNAPs)
@@ -500,9 +500,9 @@ namespace NorvoRo.Loadbank
                   
          IPAddress Key = remoteIpEndPoint.Address;
 
-         bool bFound = aryIgnoreTheseIPs.Contains(Key);
+         bool bIgnored = aryIgnoreTheseIPs.Contains(Key);
 
-         if (!bFound)
+         if (!bIgnored)
          {
 
             {
