@@ -460,8 +460,8 @@ namespace Velterex.SigmaAPI
             get
             {
                 Boolean Faulted = StatusCheck(SigmaStatusFlags.FaultActive);
-                Boolean Alarms = ((UInt32)this.Alarms) != 0;
-                return Alarms || Faulted;
+                Boolean HasAlarms = ((UInt32)this.Alarms) != 0;
+                return HasAlarms || Faulted;
             }
         }
 
