@@ -1001,7 +1001,7 @@ namespace Velterex.SigmaAPI
 						WhereInLoop = "Trigger_SetOperatingTAP";
 						ModbusTCP result = SimpleSingleWritePDU(s, request, ref TransactionID);
 
-						bool greatSuccess = (result.Message[0] & 0x80) == 0x80;
+						bool isError = (result.Message[0] & 0x80) == 0x80;
 						Trigger_DoThePoll = true;
 						Trigger_SetOperatingTAP = false;
 
@@ -1013,7 +1013,7 @@ namespace Velterex.SigmaAPI
 						WriteMultipleRequestPDU request = WriteConnectionMode(MB_3PConnectionMode);
 						WhereInLoop = "Trigger_SetConnectionMode";
 						ModbusTCP result = SimpleSingleWritePDU(s, request, ref TransactionID);
-						bool greatSuccess = (result.Message[0] & 0x80) == 0x80;
+						bool isError = (result.Message[0] & 0x80) == 0x80;
 						Trigger_SetConnectionMode = false;
 					}
 
@@ -1023,7 +1023,7 @@ namespace Velterex.SigmaAPI
 						WriteMultipleRequestPDU request = WriteWatchdogTimeout(MB_WatchdogTimeout);
 						WhereInLoop = "Trigger_SetTimeout";
 						ModbusTCP result = SimpleSingleWritePDU(s, request, ref TransactionID);
-						bool greatSuccess = (result.Message[0] & 0x80) == 0x80;
+						bool isError = (result.Message[0] & 0x80) == 0x80;
 						Trigger_SetTimeout = false;
 					}
 
@@ -1041,7 +1041,7 @@ namespace Velterex.SigmaAPI
 						WriteMultipleRequestPDU request = WriteIdentifyLocate(MB_Locate, MB_LocateChild);
 						WhereInLoop = "Trigger_SetLocate";
 						ModbusTCP result = SimpleSingleWritePDU(s, request, ref TransactionID);
-						bool greatSuccess = (result.Message[0] & 0x80) == 0x80;
+						bool isError = (result.Message[0] & 0x80) == 0x80;
 						Trigger_SetLocate = false;
 					}
 
@@ -1059,8 +1059,8 @@ namespace Velterex.SigmaAPI
                         ModbusTCP result = SimpleSingleWritePDU(s, request, ref TransactionID);
                         // Here true means failure: either an empty reply or a Modbus exception
                         // response with the 0x80 bit set in the function code.
-                        bool greatSuccess = result.Length <= 0 || (result.Message[0] & 0x80) == 0x80;
-                        ConsoleWriteLine(_ipaddress, "SigmaAPI: Trigger_SetFreedomUnitFormat = 0x" + currFormat.ToString("X4") + " Error: " + greatSuccess, false);
+                        bool isError = result.Length <= 0 || (result.Message[0] & 0x80) == 0x80;
+                        ConsoleWriteLine(_ipaddress, "SigmaAPI: Trigger_SetFreedomUnitFormat = 0x" + currFormat.ToString("X4") + " Error: " + isError, false);
                         Trigger_SetFreedomUnitFormat = false;
                     }
 
