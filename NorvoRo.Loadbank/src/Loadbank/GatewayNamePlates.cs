@@ -27,14 +27,14 @@ namespace NorvoRo.Loadbank
         /// <returns></returns>
         public bool ProbablyAValidNamePlate()
         {
-            bool aNotZero = (Volts1 != 0);
-            bool bNotZero = (CapacityWatts1 != 0);
-            bool cNotZero = (CapacityVAR1 != 0);
-            bool dNotZero = (MinStepWatts1 != 0);
-            bool eNotZero = (MinStepVAR1 != 0);
+            bool volts1NotZero = (Volts1 != 0);
+            bool capacityWatts1NotZero = (CapacityWatts1 != 0);
+            bool capacityVAR1NotZero = (CapacityVAR1 != 0);
+            bool minStepWatts1NotZero = (MinStepWatts1 != 0);
+            bool minStepVAR1NotZero = (MinStepVAR1 != 0);
             // Needs a first-mode voltage, at least one non-zero capacity and at least one non-zero
             // minimum step.
-            return ((aNotZero) && ((bNotZero || cNotZero) && (dNotZero || eNotZero)));
+            return ((volts1NotZero) && ((capacityWatts1NotZero || capacityVAR1NotZero) && (minStepWatts1NotZero || minStepVAR1NotZero)));
         }
 
         public bool hasValidFirstMode()
