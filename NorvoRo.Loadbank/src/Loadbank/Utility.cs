@@ -88,19 +88,19 @@ namespace NorvoRo.Loadbank
         /// </summary>
         public static bool ItterativeDelay(AutoResetEvent are, int itr_DelayMS)
         {
-            bool bWIL = false;
+            bool bKeepLooping = false;
             if ((are != null) && (itr_DelayMS > 0))
             {
                 DateTime dtBeforeWait = DateTime.Now;
-                bool ThereWasAWait = false;
-                ThereWasAWait = are.WaitOne(itr_DelayMS);
+                bool WasSignalled = false;
+                WasSignalled = are.WaitOne(itr_DelayMS);
                 DateTime dtAfterWait= DateTime.Now;
                 TimeSpan tsDur = dtAfterWait - dtBeforeWait;
                 System.Console.WriteLine("ItterativeDelay({0}) = {1}", itr_DelayMS, tsDur.TotalMilliseconds);
 
-                bWIL = !ThereWasAWait;
+                bKeepLooping = !WasSignalled;
             }
-            return bWIL;
+            return bKeepLooping;
         }
 
         public static DateTime NorvoRoLoadbankTimestamp
