@@ -138,7 +138,7 @@ namespace NorvoRo.Loadbank
         /// </summary>
         public bool ThisValueIsInAlarm(double val, double? OverrideAlarmLow)
         {
-            bool disAlarmed = false;
+            bool isAlarmed = false;
 
             // invalid sensors won't alarm
             var thisone = this;
@@ -151,19 +151,19 @@ namespace NorvoRo.Loadbank
                 // check NAN
                 if ( double.IsNaN(val))
                 {
-                    disAlarmed = true;
+                    isAlarmed = true;
                 }
                 else if (val <= alarmlow)
                 {
-                    disAlarmed = true;
+                    isAlarmed = true;
                 }
                 else if (val >= thisone.AlarmHigh)
                 {
-                    disAlarmed = true;
+                    isAlarmed = true;
                 }
             }
 
-            return disAlarmed;
+            return isAlarmed;
         }
 
         #endregion Sanity
@@ -271,7 +271,7 @@ namespace NorvoRo.Loadbank
             if (lsc != null && lsv != null && lsc.TestMatches && lbc != null)
             {
                 // then we need to override alarmlow for low flow
-                bool ltta = !IgnoreLowFlow && lbc?.LowFlowMakesSense() == true && lbc.LowFlow_ModeEnable != 0;
+                bool useLowFlowMin = !IgnoreLowFlow && lbc?.LowFlowMakesSense() == true && lbc.LowFlow_ModeEnable != 0;
 
                 for (int ixv = 0; ixv < lsv.Values.Length; ixv++)
                 {
@@ -284,7 +284,7 @@ namespace NorvoRo.Loadbank
                         var lsc_alarm_use = lsci.AlarmLow;
 
                         // flow sensor 0 only
-                        if (ixv == 0 && lsci.SensorType == SupportedSensorType.Flow && ltta)
+                        if (ixv == 0 && lsci.SensorType == SupportedSensorType.Flow && useLowFlowMin)
                         {
                             lsc_alarm_use = lbc.LowFlow_MinGPM;
                         }
