@@ -259,9 +259,9 @@ namespace NorvoRo.Loadbank
             bytes.AddRange(BitConverter.GetBytes(OverTempDegreesF));
             bytes.AddRange(BitConverter.GetBytes(MillisecondsBeforeProbeNoTalkTimeout));
             bytes.AddRange(BitConverter.GetBytes(TemperatureBand));
-            foreach (UInt32 uiProbeError in aryProbeIDs)
+            foreach (UInt32 uiProbeID in aryProbeIDs)
             {
-                bytes.AddRange(BitConverter.GetBytes(uiProbeError));
+                bytes.AddRange(BitConverter.GetBytes(uiProbeID));
             }
             return (bytes.ToArray());
         }
