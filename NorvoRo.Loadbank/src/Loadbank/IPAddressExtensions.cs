@@ -30,10 +30,10 @@ namespace NorvoRo.Loadbank
             if (ipAdressBytes.Length != subnetMaskBytes.Length)
                 throw new ArgumentException("Lengths of IP address and subnet mask do not match.");
 
-            byte[] broadcastAddress = new byte[ipAdressBytes.Length];
-            for (int i = 0; i < broadcastAddress.Length; i++)
-                broadcastAddress[i] = (byte)(ipAdressBytes[i] & (subnetMaskBytes[i]));
-            return new IPAddress(broadcastAddress);
+            byte[] networkAddress = new byte[ipAdressBytes.Length];
+            for (int i = 0; i < networkAddress.Length; i++)
+                networkAddress[i] = (byte)(ipAdressBytes[i] & (subnetMaskBytes[i]));
+            return new IPAddress(networkAddress);
         }
         /// <summary>
         /// Both addresses are masked with the same mask; an address whose byte length differs from
@@ -127,8 +127,8 @@ namespace NorvoRo.Loadbank
                 if (((nic.OperationalStatus == OperationalStatus.Up) || IncludeDown) &&
                     ((nic.NetworkInterfaceType != NetworkInterfaceType.Loopback) || IncludeLoopback))
                 {
-                    IPInterfaceProperties ip    = nic.GetIPProperties();
-                    foreach (UnicastIPAddressInformation ipInfo in ip.UnicastAddresses)
+                    IPInterfaceProperties ipProps = nic.GetIPProperties();
+                    foreach (UnicastIPAddressInformation ipInfo in ipProps.UnicastAddresses)
                     {
                         if(ipInfo.Address.AddressFamily == AddressFamily.InterNetwork)
                         {
