@@ -284,7 +284,7 @@ namespace NorvoRo.Loadbank
                 // The number format comes from this instance's ValueFormat, not from the bytes.
                 // Parsing a block with an object set to another format misreads every value after
                 // the name.
-                ValueStorageFormatEnum StorageType = ValueFormat;
+                ValueStorageFormatEnum StorageFormat = ValueFormat;
                 // Skip the 2-byte marker word. The name always starts at byte 2.
                 int currentIDX = sizeof(UInt16);
                 LoadbankModelName = ByteManip.ByteArrayToChoppedString(_Data, currentIDX, szLoadbankModelName);
@@ -298,21 +298,21 @@ namespace NorvoRo.Loadbank
                     currentIDX += sizeof(Int32);
                 }
 
-                if (StorageType == ValueStorageFormatEnum.OriginalStorage)
+                if (StorageFormat == ValueStorageFormatEnum.OriginalStorage)
                 {
                     // OriginalStorage stores values in hundreds of watts. For example, a stored
                     // 123 reads back as 12,300 W.
                     ResolutionMultiplier = 1e2;
                 }
-                else if (StorageType == ValueStorageFormatEnum.TwoDigitStorage)
+                else if (StorageFormat == ValueStorageFormatEnum.TwoDigitStorage)
                 {
                     ResolutionMultiplier = 1e1;
                 }
-                else if (StorageType == ValueStorageFormatEnum.FloatStorage)
+                else if (StorageFormat == ValueStorageFormatEnum.FloatStorage)
                 {
                     ResolutionMultiplier = 1e0;
                 }
-                else if (StorageType == ValueStorageFormatEnum.ResolutionMultiplier)
+                else if (StorageFormat == ValueStorageFormatEnum.ResolutionMultiplier)
                 {
                     // The multiplier is stored as a whole UInt32, so a fractional multiplier set
                     // before ToBytes reads back truncated.
@@ -323,10 +323,10 @@ namespace NorvoRo.Loadbank
 
                 for (int taps = 0; taps < NumTaps; taps++)
                 {
-                    TapDefinitionDouble temp = new TapDefinitionDouble(0, 0, StorageType);
+                    TapDefinitionDouble temp = new TapDefinitionDouble(0, 0, StorageFormat);
                     // Voltage and frequency are singles for the float and multiplier formats.
                     // Otherwise they are UInt16 values, so they are whole numbers.
-                    if (StorageType == ValueStorageFormatEnum.FloatStorage || StorageType == ValueStorageFormatEnum.ResolutionMultiplier)
+                    if (StorageFormat == ValueStorageFormatEnum.FloatStorage || StorageFormat == ValueStorageFormatEnum.ResolutionMultiplier)
                     {// I don't think I like it this way.  Maybe If I could reliably find the dx resolution, I could copy how I did values
                         temp.Voltage = BitConverter.ToSingle(_Data, currentIDX);
                         currentIDX += sizeof(Single);
@@ -348,8 +348,8 @@ namespace NorvoRo.Loadbank
 
                         // The multiplier format stores switch values as UInt16 even though its
                         // voltage and frequency are singles.
-                        if (StorageType == ValueStorageFormatEnum.OriginalStorage || StorageType == ValueStorageFormatEnum.TwoDigitStorage
-                            || StorageType == ValueStorageFormatEnum.ResolutionMultiplier)
+                        if (StorageFormat == ValueStorageFormatEnum.OriginalStorage || StorageFormat == ValueStorageFormatEnum.TwoDigitStorage
+                            || StorageFormat == ValueStorageFormatEnum.ResolutionMultiplier)
                         {
                             // Only the enabled fields take space. A KW-only type reads 2 or 4
                             // bytes per switch, and a missing field stays 0.
@@ -364,7 +364,7 @@ namespace NorvoRo.Loadbank
                                 currentIDX += sizeof(UInt16);
                             }
                         }
-                        else if (StorageType == ValueStorageFormatEnum.FloatStorage)
+                        else if (StorageFormat == ValueStorageFormatEnum.FloatStorage)
                         {
                             if (storeKW)
                             {
@@ -397,7 +397,7 @@ namespace NorvoRo.Loadbank
             // The header word (marker plus type) is written at both ends. The end copy must equal
             // the start for MarkerAndChecksumGood to pass when no CRC is used.
             byte[] DPS_DeliniatedStartMarker = BitConverter.GetBytes(ExpectedMarkerVersion);
-            ValueStorageFormatEnum StorageType = ValueFormat;
+            ValueStorageFormatEnum StorageFormat = ValueFormat;
 
             // The name is fixed at szLoadbankModelName (16) bytes, so the offsets below do not
             // depend on the name's length.
@@ -408,19 +408,19 @@ namespace NorvoRo.Loadbank
             }
             double ResolutionMultiplier = 1;
 
-            if (StorageType == ValueStorageFormatEnum.OriginalStorage)
+            if (StorageFormat == ValueStorageFormatEnum.OriginalStorage)
             {
                 ResolutionMultiplier = 1e2;
             }
-            else if (StorageType == ValueStorageFormatEnum.TwoDigitStorage)
+            else if (StorageFormat == ValueStorageFormatEnum.TwoDigitStorage)
             {
                 ResolutionMultiplier = 1e1;
             }
-            else if (StorageType == ValueStorageFormatEnum.FloatStorage)
+            else if (StorageFormat == ValueStorageFormatEnum.FloatStorage)
             {
                 ResolutionMultiplier = 1e0;
             }
-            else if (StorageType == ValueStorageFormatEnum.ResolutionMultiplier)
+            else if (StorageFormat == ValueStorageFormatEnum.ResolutionMultiplier)
             {
                 ResolutionMultiplier = this.ResolutionMultiplier;
                 // The multiplier is written as a UInt32. A value such as 2.5 is stored as 2, and
@@ -433,7 +433,7 @@ namespace NorvoRo.Loadbank
             for (int taps = 0; taps < NumTaps && taps < TheTaps.Count; taps++)
             {
                 TapDefinitionDouble tdf = TheTaps[taps];
-                if (StorageType == ValueStorageFormatEnum.FloatStorage || StorageType == ValueStorageFormatEnum.ResolutionMultiplier)
+                if (StorageFormat == ValueStorageFormatEnum.FloatStorage || StorageFormat == ValueStorageFormatEnum.ResolutionMultiplier)
                 {
                     data.AddRange(BitConverter.GetBytes((float)tdf.fVoltage));
                     data.AddRange(BitConverter.GetBytes((float)tdf.fFrequency));
@@ -459,7 +459,7 @@ namespace NorvoRo.Loadbank
                     double valwatts = stepw.W_Value / ResolutionMultiplier;
                     double valvar = stepw.VAR_Value / ResolutionMultiplier;
 
-                    if (StorageType == ValueStorageFormatEnum.FloatStorage)
+                    if (StorageFormat == ValueStorageFormatEnum.FloatStorage)
                     {
                         if (storeKW)
                         {
@@ -592,10 +592,10 @@ namespace NorvoRo.Loadbank
         }
         public static TapAndNameStorage FromSingleTapKWSwitches(string strModelName, double V, double F, double[] aryKW, ValueStorageFormatEnum ValueFormat = ValueStorageFormatEnum.OriginalStorage)
         {
-            TapAndNameStorage DoubleTapStorage = new SingleTapAndNameStorage(strModelName);
-            DoubleTapStorage.TheTaps.Add(TapDefinitionDouble.CreateTapFromKWs(V, F, aryKW, ValueFormat));
-            DoubleTapStorage.TryParse(DoubleTapStorage.ToBytes(), 0); //need this line to fully parse
-            return DoubleTapStorage;
+            TapAndNameStorage SingleTapStorage = new SingleTapAndNameStorage(strModelName);
+            SingleTapStorage.TheTaps.Add(TapDefinitionDouble.CreateTapFromKWs(V, F, aryKW, ValueFormat));
+            SingleTapStorage.TryParse(SingleTapStorage.ToBytes(), 0); //need this line to fully parse
+            return SingleTapStorage;
         }
         public static TapAndNameStorage Create_DoubleKWTapAndNameStorage(string strModelName, SupportedHWConfigs shwc, double V0, double F0, double[] aryTap0KW, double V1, double F1, double[] aryTap1KW)
         {
