@@ -435,13 +435,13 @@ namespace NorvoRo.Loadbank
                 TapDefinitionDouble tdf = TheTaps[taps];
                 if (StorageFormat == ValueStorageFormatEnum.FloatStorage || StorageFormat == ValueStorageFormatEnum.ResolutionMultiplier)
                 {
-                    data.AddRange(BitConverter.GetBytes((float)tdf.fVoltage));
-                    data.AddRange(BitConverter.GetBytes((float)tdf.fFrequency));
+                    data.AddRange(BitConverter.GetBytes(tdf.fVoltage));
+                    data.AddRange(BitConverter.GetBytes(tdf.fFrequency));
                 }
                 else
                 {
-                    data.AddRange(BitConverter.GetBytes((ushort)tdf.uiVoltage));
-                    data.AddRange(BitConverter.GetBytes((ushort)tdf.uiFrequency));
+                    data.AddRange(BitConverter.GetBytes(tdf.uiVoltage));
+                    data.AddRange(BitConverter.GetBytes(tdf.uiFrequency));
                 }
                 for (int steps = 0; steps < SwitchesPerTap; steps++)
                 {
@@ -787,14 +787,14 @@ namespace NorvoRo.Loadbank
         {
             get
             {
-                return ((double)(Voltage));
+                return (Voltage);
             }
         }
         public double dFrequency
         {
             get
             {
-                return ((double)(Frequency));
+                return (Frequency);
             }
         }
         public UInt16 uiVoltage
