@@ -16,7 +16,7 @@ namespace NorvoRo.Loadbank
         {
             get
             {
-                return Convert.ToString((UInt32)IO, 2).PadLeft(32, '0');
+                return Convert.ToString(IO, 2).PadLeft(32, '0');
             }
         }
 
@@ -25,7 +25,7 @@ namespace NorvoRo.Loadbank
         {
             get
             {
-                return Convert.ToString((UInt32)ExtendedOutputsBits, 2).PadLeft(32, '0');
+                return Convert.ToString(ExtendedOutputsBits, 2).PadLeft(32, '0');
             }
         }
 
@@ -35,7 +35,7 @@ namespace NorvoRo.Loadbank
         {
             get
             {
-                return Convert.ToString((UInt32)Alarms, 2).PadLeft(32, '0');
+                return Convert.ToString(Alarms, 2).PadLeft(32, '0');
             }
         }
         
@@ -49,7 +49,7 @@ namespace NorvoRo.Loadbank
         {
             get
             {
-                return Convert.ToString((UInt32)ExtendedInputsBits, 2).PadLeft(32, '0');
+                return Convert.ToString(ExtendedInputsBits, 2).PadLeft(32, '0');
             }
         }
         
