@@ -273,8 +273,7 @@ namespace NorvoRo.Loadbank
         {
             bool retval = false;
             
-            bool bTestTryParse = base.TryParse(thedata,StartIDX);
-            if (bTestTryParse)
+            if (base.TryParse(thedata,StartIDX))
             {
                 // Earlier contents are discarded, so a repeated TryParse never appends to old
                 // taps.
@@ -425,8 +424,7 @@ namespace NorvoRo.Loadbank
                 ResolutionMultiplier = this.ResolutionMultiplier;
                 // The multiplier is written as a UInt32. A value such as 2.5 is stored as 2, and
                 // TryParse divides nothing back, so use whole multipliers.
-                UInt32 Resolutiontoshow = (UInt32)this.ResolutionMultiplier;
-                data.AddRange(BitConverter.GetBytes(Resolutiontoshow));
+                data.AddRange(BitConverter.GetBytes((UInt32)this.ResolutionMultiplier));
             }
             // Taps beyond NumTaps are ignored. Missing taps are not written at all, and their
             // space stays zero after the Array.Clear below.
@@ -643,8 +641,7 @@ namespace NorvoRo.Loadbank
                 {
                     allTheValues.Add(item * 1000);
                 }
-                double Resolution = ResolutionKWDoubleTapAndNameStorage.ResolutionChoice(allTheValues.ToArray());
-                resolution = Resolution;
+                resolution = ResolutionKWDoubleTapAndNameStorage.ResolutionChoice(allTheValues.ToArray());
             }
             // This must be set before ToBytes, because ToBytes divides by it and writes it into
             // the block.
