@@ -315,8 +315,7 @@ namespace NorvoRo.Loadbank
 
                 if (ba.Length == bb.Length)
                 {
-                    bool insanity = ba.SequenceEqual(bb);
-                    if (insanity)
+                    if (ba.SequenceEqual(bb))
                         retv = true;
                 }
             }
