@@ -110,9 +110,7 @@ namespace NorvoRo.Loadbank
                 network[i]      = (byte)(ipAdressBytes[i] & subnetMaskBytes[i]);
                 broadcast[i]    = (byte)(network[i] | (255 - subnetMaskBytes[i]));
             }
-            IPAddress networkAndIP      = new IPAddress(network);
-            IPAddress broadcastAndIP    = new IPAddress(broadcast);
-            return new IPAddress[] { networkAndIP, broadcastAndIP };
+            return new IPAddress[] { new IPAddress(network), new IPAddress(broadcast) };
         }
         /// <summary>
         /// By default only adapters that are up and are not loopback are listed; each IPv4 unicast
