@@ -20,7 +20,7 @@ namespace NorvoRo.Loadbank
         /// </summary>
         public Int32 Model = 0;
         private string _RxSerialNumber = "";
-        private byte[] _MAC = new byte[6]; // Xx:xx:xx:xx:xx:xx or Xx-xx-xx-xx-xx-xx
+        private byte[] _MAC = new byte[szMAC]; // Xx:xx:xx:xx:xx:xx or Xx-xx-xx-xx-xx-xx
 
         /// <summary>
         /// The amount of any timed interval in the LoadbankConfig(expected 2 -> 1 hour); default 300
@@ -340,8 +340,8 @@ namespace NorvoRo.Loadbank
             if(HasLowFlowSettings)
             {
                 // Low flow has to make sense for that model
-                if((Model == 22) || 
-                    (Model == 24))
+                if((Model == (int)SupportedHWConfigs.VelterexLiquidCooled) || 
+                    (Model == (int)SupportedHWConfigs.VelterexLiquidCooledUK))
                 {
                     returnVal = true;
                 }
@@ -406,7 +406,7 @@ namespace NorvoRo.Loadbank
             byte[] tmaybe = HexStringToBytes(strHexMAC);
             // Valid only when exactly 6 bytes decode; 5 readable pairs plus one bad pair gives 5,
             // which fails.
-            returnVal = (tmaybe.Length == 6);
+            returnVal = (tmaybe.Length == szMAC);
             return returnVal;
         }
 
@@ -416,7 +416,7 @@ namespace NorvoRo.Loadbank
             bool returnVal = false;
 
             byte[] tmaybe = HexStringToBytes(strHexMAC);
-            if (tmaybe.Length == 6)
+            if (tmaybe.Length == szMAC)
             {
                 returnVal = SetMAC(tmaybe, 0);
             }
@@ -427,9 +427,9 @@ namespace NorvoRo.Loadbank
             bool returnVal = false;
             // Copies 6 bytes from startIDX, and a source that is too short leaves the old MAC
             // untouched.
-            if(data.Length >= (startIDX + 6))
+            if(data.Length >= (startIDX + szMAC))
             {
-                for(int i = 0; i < 6; i++)
+                for(int i = 0; i < szMAC; i++)
                 {
                     _MAC[i] = data[startIDX + i];
                 }
@@ -485,9 +485,9 @@ namespace NorvoRo.Loadbank
             lbc.LogInterval = LogIntervalSecsDefault;
 
             // version 1 fields
-            int V1_Size = 2 * sizeof(UInt32) + 16 + 6;
+            int V1_Size = 2 * sizeof(UInt32) + szSerialNumber + szMAC;
             int V2_Size = V1_Size + sizeof(UInt16);
-            int V3_Size = V2_Size +  1 + 16;
+            int V3_Size = V2_Size +  1 + szSerialNumber;
             int V4_Size = V3_Size + sizeof(UInt16) + 8;
             int V5_Size = V4_Size + sizeof(UInt16) * (2);
             int V6_Size = V5_Size + sizeof(UInt16);
@@ -513,11 +513,11 @@ namespace NorvoRo.Loadbank
                 idx += sizeof(UInt32);
                 lbc.Model = BitConverter.ToInt32(data, idx);
                 idx += sizeof(Int32);
-                lbc._RxSerialNumber = ByteManip.ByteArrayToChoppedString(data, idx, 16);
-                idx += 16;
+                lbc._RxSerialNumber = ByteManip.ByteArrayToChoppedString(data, idx, szSerialNumber);
+                idx += szSerialNumber;
                 // mac
                 lbc.SetMAC(data, idx);
-                idx += 6;
+                idx += szMAC;
                 lbc.ValidParse = ValidParseEnum.TRUE;
             }
             // ThinkVersion records how much of the block was read, judged by length only; it can
@@ -548,8 +548,8 @@ namespace NorvoRo.Loadbank
                 // add version 3 items
                 lbc.SlaveMode = data[idx];
                 idx++;
-                lbc.SlaveSerialNumber = ByteManip.ByteArrayToChoppedString(data, idx, 16);
-                idx += 16;
+                lbc.SlaveSerialNumber = ByteManip.ByteArrayToChoppedString(data, idx, szSerialNumber);
+                idx += szSerialNumber;
             }
 
             if (data.Length >= V4_Size)
@@ -674,7 +674,7 @@ namespace NorvoRo.Loadbank
                 // never shorter than 79 bytes plus ExtraBytes. The order here must match TryParse.
                 returnVal.AddRange(BitConverter.GetBytes(lbc.ConfigVersion));
                 returnVal.AddRange(BitConverter.GetBytes(lbc.Model));
-                returnVal.AddRange(ByteManip.StringToFixedSizeByteArray(lbc._RxSerialNumber, 16)); // fixed string
+                returnVal.AddRange(ByteManip.StringToFixedSizeByteArray(lbc._RxSerialNumber, szSerialNumber)); // fixed string
                 returnVal.AddRange(lbc.GetMAC());
                 
                 // append this to v1 because the v1 will truncate the array on the slave, cutting off anything after MAC
@@ -684,7 +684,7 @@ namespace NorvoRo.Loadbank
 
                 // v3 -- slave info
                 returnVal.Add(lbc.SlaveMode);
-                returnVal.AddRange(ByteManip.StringToFixedSizeByteArray(lbc.SlaveSerialNumber, 16)); // fixed string
+                returnVal.AddRange(ByteManip.StringToFixedSizeByteArray(lbc.SlaveSerialNumber, szSerialNumber)); // fixed string
 
                 // v4 -- lots of test controls
                 returnVal.Add(lbc.MeterChoice);
