@@ -138,9 +138,9 @@ namespace NorvoRo.Loadbank
 
             // Needs six bytes from startIDX; if the array is too short, the stored MAC is left
             // unchanged and false is returned.
-            if (data.Length >= (startIDX + 6))
+            if (data.Length >= (startIDX + szMAC))
             {
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < szMAC; i++)
                 {
                     _MAC[i] = data[startIDX + i];
                 }
@@ -151,7 +151,7 @@ namespace NorvoRo.Loadbank
 
         public int iModel = 0;
         public String SerialNumber = "";
-        private byte[] _MAC = new byte[6];
+        private byte[] _MAC = new byte[szMAC];
         /// <summary>
         /// Gets the MAC address used by the device returned as an 
         /// byte array
@@ -504,7 +504,7 @@ namespace NorvoRo.Loadbank
             lmd.ValidParse = ValidParseEnum.FALSE;
 
             // Begin with the size of the required section, no more.
-            int szPart2 = 4 + 16 + 6 + 32 + 16;
+            int szPart2 = 4 + szSerialNumber + szMAC + szVersion + szSixthPart;
 
             // A buffer of 78 bytes or more also holds a four-byte board generation after the sixth
             // part.
@@ -518,17 +518,17 @@ namespace NorvoRo.Loadbank
 
                 theIndex += 4;
 
-                lmd.SerialNumber = ByteManip.ByteArrayToChoppedString(data, theIndex, 16);
+                lmd.SerialNumber = ByteManip.ByteArrayToChoppedString(data, theIndex, szSerialNumber);
 
-                theIndex += 16;
+                theIndex += szSerialNumber;
 
                 lmd.SetMAC(data, theIndex);
 
-                theIndex += 6;
+                theIndex += szMAC;
 
-                lmd.Version = ByteManip.ByteArrayToChoppedString(data, theIndex, 32);
+                lmd.Version = ByteManip.ByteArrayToChoppedString(data, theIndex, szVersion);
 
-                theIndex += 32;
+                theIndex += szVersion;
 
                 // RestartCause and SixthPart start at the same offset. The restart cause is the
                 // first four bytes of the sixth-part field, so theIndex is not advanced between
