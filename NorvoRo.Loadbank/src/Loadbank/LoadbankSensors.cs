@@ -231,7 +231,7 @@ namespace NorvoRo.Loadbank
                 for (int ix = 0; ix < NUM_PERIPHS; ix++)
                 {
                     this.Sensors[ix].ParseBytes(data, parseidx);
-                    parseidx += 11;
+                    parseidx += LoadbankSensorConfigItem.ExpectedSize;
                 }
                 // good enough check?
                 this.ValidParse = ValidParseEnum.TRUE;
