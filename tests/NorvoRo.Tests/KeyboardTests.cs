@@ -115,6 +115,14 @@ namespace NorvoRo.Tests {
 		}
 
 		[Fact]
+		public void CtrlCCopiesAndCtrlVTypesNoLetter() {
+			var (kp, tb) = Hosted(new AlphaNumeric(), "x");
+			foreach (var k in new[] { Keys.C, Keys.V }) kp._NumericKeypad_PreviewKeyDown(kp, new PreviewKeyDownEventArgs(Keys.Control | k));
+			Assert.Equal("x", tb.Text);
+			Assert.Equal("x", Clipboard.GetText());
+		}
+
+		[Fact]
 		public void EscRestoresTextFromBeforeClearOnShow() {
 			var (kp, tb) = Hosted(new NumericKeypad { ClearOnShow = true }, "old");
 			Assert.Equal("", tb.Text);

@@ -186,6 +186,12 @@ namespace NorvoRo.Tests {
 
 					Assert.Equal(ResultStatus.CALL_IS_OK, lb.GetPayloadData(out LoadbankPayloadData lpd));
 					Assert.Equal(0u, lpd.Alarms);
+
+					stub.ForceReply(11716, 11717, new byte[4 + 2 * PROBE_STATUS_MSG.NeedSize]);
+					var probes = new List<PROBE_STATUS_MSG>();
+					using (var sock = lb.GiveMeAnotherSocket(false))
+						Assert.Equal(ResultStatus.CALL_IS_OK, LoadbankTCPThreadConnection.GetTemperatureStatuses(sock, probes));
+					Assert.Equal(2, probes.Count);
 					Assert.Equal(0x5u, lpd.ExtendedOutputsBits);
 					Assert.Equal(0x30u, lpd.IO);
 				} finally { lb.StopThread(); }
@@ -404,6 +410,41 @@ namespace NorvoRo.Tests {
 					Assert.Equal(request, stub.ReceivedCopy().Last());
 				} finally { lb.StopThread(); }
 			}
+		}
+
+		[Fact]
+		public void ASetWhileTheLastIsInFlightIsNotSentAndLeavesItsWaiter() {
+			using (var stub = Stub())
+			{
+				var lb = Connect(stub);
+				try {
+					CountdownEvent first = new CountdownEvent(2), second = new CountdownEvent(2);
+					Assert.Equal(ResultStatus.CALL_IS_ASYNC, lb.SetLoadPower(50000, 0, 0, first));
+					Assert.Equal(ResultStatus.CALL_IS_DEFAULT, lb.SetLoadPower(70000, 0, 0, second));
+					Assert.Equal(ResultStatus.CALL_IS_ASYNC, lb.SetIOState(0x31, 0, first));
+					Assert.Equal(ResultStatus.CALL_IS_DEFAULT, lb.SetIOState(0x10, 0, second));
+					Assert.True(first.Wait(3000));
+					Assert.Equal(2, second.CurrentCount);
+					Assert.Equal(50000, lb.LastPayload.cmdwatts);
+					Assert.Equal(0x31u, lb.LastPayload.IO);
+				} finally { lb.StopThread(); }
+			}
+		}
+
+		[Fact]
+		public void ReadExactCountsTheBytesReadBeforeATimeout() {
+			var l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			using (var c = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)) {
+				c.Connect((IPEndPoint)l.LocalEndpoint);
+				using (var server = l.AcceptSocket()) {
+					server.Send(new byte[] { 1, 2, 3 });
+					Thread.Sleep(50);
+					Assert.Equal(3, Communication.ReadExact(c, 8, TimeSpan.FromMilliseconds(300), out byte[] data));
+					Assert.Equal(new byte[] { 1, 2, 3 }, data.Take(3));
+				}
+			}
+			l.Stop();
 		}
 
 		[Fact]

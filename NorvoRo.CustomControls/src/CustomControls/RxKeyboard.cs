@@ -614,8 +614,8 @@ namespace NorvoRo.CustomControls
                 char txtValue = System.Convert.ToChar((int)e.KeyCode);
                 bool IsLetter = (e.KeyCode >= Keys.A && e.KeyCode <= Keys.Z);
 
-                // handle letters & numbers
-                if (IsLetter) {
+                // handle letters & numbers; Ctrl+C and Ctrl+V go to the copy and paste branches
+                if (IsLetter && !(bAltGrOrCtrl && (e.KeyCode == Keys.C || e.KeyCode == Keys.V))) {
                     // handle Capslock if ON and Shift is Pressed
                     ReceivedChar = bShift ^ capslockStatus ? char.ToUpper(txtValue) : char.ToLower(txtValue);
                 } else if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Return) {

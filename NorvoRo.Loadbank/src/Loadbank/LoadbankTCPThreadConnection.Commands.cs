@@ -147,15 +147,6 @@ namespace NorvoRo.Loadbank
 
             if (isASYNC)
             {
-                // The countdown event is stored even when the trigger is busy, so a later reply to
-                // an earlier command signals it.
-                cdeSETPower = cde;
-                // These values are written into the cached payload when the reply reports
-                // CALL_IS_OK.
-                AsyncPowerWatts = Watts;
-                AsyncPowerVARs = VARs;
-
-
                 // Payload layout: Watts (4 bytes), VARs (4), DelayMS (4), little-endian on the
                 // usual Windows host; 12 bytes in all.
                 List<byte> aryB = new List<byte>();
@@ -168,6 +159,13 @@ namespace NorvoRo.Loadbank
                 {
                     // CALL_IS_ASYNC only when the request was actually queued on the trigger.
                     rs = ResultStatus.CALL_IS_ASYNC;
+                    // Stored only when the command is queued, so a reply to an earlier command
+                    // neither applies these values nor signals this event.
+                    cdeSETPower = cde;
+                    // These values are written into the cached payload when the reply reports
+                    // CALL_IS_OK.
+                    AsyncPowerWatts = Watts;
+                    AsyncPowerVARs = VARs;
                     T_SetLoadPower.SetState(TrigState.Requested, newM);
                     if (TriggerAutoResetEventWhenNeeded) { mARE.Set(); }
                 }
@@ -188,10 +186,6 @@ namespace NorvoRo.Loadbank
 
             if (isASYNC)
             {
-                // Signalled and cleared when the LBCMD_SET_SOFTIOSTATE reply is handled.
-                cdeSETIO = cde;
-                AsyncIOValue = newIO;
-
                 // Payload: IO mask (4 bytes) then DelayMS (4 bytes).
                 List<byte> aryB = new List<byte>();
                 aryB.AddRange(BitConverter.GetBytes(newIO));
@@ -201,6 +195,9 @@ namespace NorvoRo.Loadbank
                 if (T_SetIO.TriggerState == TrigState.Allowed)
                 {
                     rs = ResultStatus.CALL_IS_ASYNC;
+                    // Signalled and cleared when the LBCMD_SET_SOFTIOSTATE reply is handled.
+                    cdeSETIO = cde;
+                    AsyncIOValue = newIO;
                     T_SetIO.SetState(TrigState.Requested, newM);
                     if (TriggerAutoResetEventWhenNeeded) { mARE.Set(); }
                 }

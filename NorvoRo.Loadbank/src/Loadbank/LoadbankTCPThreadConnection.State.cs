@@ -399,8 +399,8 @@ namespace NorvoRo.Loadbank
 
         private CountdownEvent cdeSETIO = null;
         /// <summary>
-        /// Single slot each: a new call replaces any event that is still waiting, and the replaced
-        /// one is never signalled.
+        /// Single slot each: a call queued after a trigger timeout replaces an event that is still
+        /// waiting, and the replaced one is never signalled.
         /// </summary>
         private CountdownEvent cdeSETPower = null;
 

@@ -2723,13 +2723,14 @@ namespace NorvoRo.Loadbank
             {
                 int resultFromNode = System.BitConverter.ToInt32(mdata, 0);
 
-                // Computed but not used; the loop below reads until a parse fails.
+                // Computed but not used; the loop below reads to the end of the data, and a short
+                // last record fails the call.
                 int NumProbesReturned = (mdata.Length - 4) / PROBE_STATUS_MSG.NeedSize;
 
                 int ptrData = 4;
                 int itemLength = PROBE_STATUS_MSG.NeedSize;
                 bool bTryParseResult = true;
-                while (bTryParseResult)
+                while (bTryParseResult && ptrData < mdata.Length)
                 {
                     PROBE_STATUS_MSG psm = new PROBE_STATUS_MSG();
 

@@ -230,6 +230,7 @@ namespace NorvoRo.Loadbank.Extracted
                     }
 
                     offset += JustRead;
+                    readAmt = offset;
 
                     DateTime TmpEnd = DateTime.Now;
 
