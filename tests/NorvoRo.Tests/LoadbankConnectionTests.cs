@@ -186,14 +186,14 @@ namespace NorvoRo.Tests {
 
 					Assert.Equal(ResultStatus.CALL_IS_OK, lb.GetPayloadData(out LoadbankPayloadData lpd));
 					Assert.Equal(0u, lpd.Alarms);
+					Assert.Equal(0x5u, lpd.ExtendedOutputsBits);
+					Assert.Equal(0x30u, lpd.IO);
 
 					stub.ForceReply(11716, 11717, new byte[4 + 2 * PROBE_STATUS_MSG.NeedSize]);
 					var probes = new List<PROBE_STATUS_MSG>();
 					using (var sock = lb.GiveMeAnotherSocket(false))
 						Assert.Equal(ResultStatus.CALL_IS_OK, LoadbankTCPThreadConnection.GetTemperatureStatuses(sock, probes));
 					Assert.Equal(2, probes.Count);
-					Assert.Equal(0x5u, lpd.ExtendedOutputsBits);
-					Assert.Equal(0x30u, lpd.IO);
 				} finally { lb.StopThread(); }
 			}
 		}
@@ -439,7 +439,6 @@ namespace NorvoRo.Tests {
 				c.Connect((IPEndPoint)l.LocalEndpoint);
 				using (var server = l.AcceptSocket()) {
 					server.Send(new byte[] { 1, 2, 3 });
-					Thread.Sleep(50);
 					Assert.Equal(3, Communication.ReadExact(c, 8, TimeSpan.FromMilliseconds(300), out byte[] data));
 					Assert.Equal(new byte[] { 1, 2, 3 }, data.Take(3));
 				}

@@ -248,8 +248,6 @@ namespace NorvoRo.Loadbank.Extracted
                     if (leftTimeout < 1)
                         break;
                 }
-
-                readAmt = offset;
             }
             catch (SocketException SErr)
             {
